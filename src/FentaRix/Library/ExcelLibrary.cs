@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
@@ -206,9 +205,6 @@ namespace FentaRix.Library
                 }
             }
 
-            // 设置EPPlus许可证
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
-            
             // 创建Excel包（XLSX，EPPlus无格式限制，创建即XLSX格式）
             using (ExcelPackage package = new ExcelPackage())
             {
@@ -280,9 +276,6 @@ namespace FentaRix.Library
             // 计算列数和行数
             int colCount = endCol - startCol + 1;
             int rowCount = endRow - startRow + 1;
-
-            // 设置EPPlus许可证
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             // 检查文件是否存在
             if (!File.Exists(path))

@@ -6,6 +6,7 @@ using Rhino.Geometry;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
 using System.Drawing.Drawing2D;
+using Point = Rhino.Geometry.Point;
 
 namespace FentaRix.Library
 {
