@@ -56,22 +56,13 @@ namespace Rhino.Geometry
 
         public bool IsPointInside(Point3d point, double tolerance, bool strictlyIn) => throw new NotImplementedException();
 
-        public bool MergeCoplanarFaces(double tolerance) => throw new NotImplementedException();
-
         public static Brep CreateFromSurface(Surface surface) => throw new NotImplementedException();
 
         public static Brep CreateFromCornerPoints(Point3d corner1, Point3d corner2, Point3d corner3, double tolerance) => throw new NotImplementedException();
 
         public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance) => throw new NotImplementedException();
 
-        public static Brep[] CreatePlanarBreps(Curve inputLoop, double tolerance) => throw new NotImplementedException();
-
         public static Brep CreateEdgeSurface(IEnumerable<Curve> curves) => throw new NotImplementedException();
-
-        public static Brep[] CreateShell(Brep brep, IEnumerable<int> facesToRemove, double distance, double tolerance) => throw new NotImplementedException();
-
-        public static Brep[] CreateBlendSurface(BrepFace face0, BrepEdge edge0, Interval domain0, bool rev0, BlendContinuity continuity0,
-            BrepFace face1, BrepEdge edge1, Interval domain1, bool rev1, BlendContinuity continuity1) => throw new NotImplementedException();
     }
 
     /// <summary>
@@ -105,8 +96,6 @@ namespace Rhino.Geometry
         public Brep DuplicateFace(bool duplicateMeshes) => throw new NotImplementedException();
 
         public PointFaceRelation IsPointOnFace(double u, double v) => throw new NotImplementedException();
-
-        public Surface[] RefitTrim(BrepEdge edge, IEnumerable<double> knots, double tolerance, bool bSections, ref double fitQuality) => throw new NotImplementedException();
 
         public override Interval Domain(int direction) => surface.Domain(direction);
 
@@ -248,20 +237,5 @@ namespace Rhino.Geometry
         public IEnumerator<BrepVertex> GetEnumerator() => brep.vertices.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    /// <summary>
-    /// Area of a brep's faces.
-    /// </summary>
-    public class AreaMassProperties
-    {
-        private AreaMassProperties(double area)
-        {
-            Area = area;
-        }
-
-        public double Area { get; }
-
-        public static AreaMassProperties Compute(Brep brep) => throw new NotImplementedException();
     }
 }
