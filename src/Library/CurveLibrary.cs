@@ -1834,12 +1834,13 @@ namespace FentaRix.Library
 
             // Initialize caliper pointers
             int ptrToMaxX = 0, ptrToMaxY = 0, ptrToMinX = 0;
+            Vector2d u0 = new Vector2d(hull[1].X - hull[0].X, hull[1].Y - hull[0].Y), v0 = new Vector2d(-u0.Y, u0.X);
 
             for (int i = 1; i < n; i++)
             {
-                if (hull[i].X > hull[ptrToMaxX].X) ptrToMaxX = i;
-                if (hull[i].Y > hull[ptrToMaxY].Y) ptrToMaxY = i;
-                if (hull[i].X < hull[ptrToMinX].X) ptrToMinX = i;
+                if (DotProduct2D(hull[i], u0, hull[0]) > DotProduct2D(hull[ptrToMaxX], u0, hull[0])) ptrToMaxX = i;
+                if (DotProduct2D(hull[i], v0, hull[0]) > DotProduct2D(hull[ptrToMaxY], v0, hull[0])) ptrToMaxY = i;
+                if (DotProduct2D(hull[i], u0, hull[0]) < DotProduct2D(hull[ptrToMinX], u0, hull[0])) ptrToMinX = i;
             }
 
             // Evaluate a rectangle aligned with each hull edge

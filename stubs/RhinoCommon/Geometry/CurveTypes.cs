@@ -22,6 +22,20 @@ namespace Rhino.Geometry
 
         public override Point3d PointAt(double t) => Line.PointAt(Domain.NormalizedParameterAt(t));
 
+        public override bool IsValid => Line.From.IsValid && Line.To.IsValid && Line.Length > 0;
+
+        internal override double[] SampleParameters() => new[] { Domain.T0, Domain.T1 };
+
+        internal override Polyline PolylinePoints() => new Polyline { Line.From, Line.To };
+
+        internal override Curve TrimCore(double t0, double t1) => new LineCurve(PointAt(t0), PointAt(t1));
+
+        public override bool Reverse()
+        {
+            Line = new Line(Line.To, Line.From);
+            return true;
+        }
+
         public override GeometryBase Duplicate() => new LineCurve(Line);
 
         public override bool Transform(Transform xform)
@@ -34,22 +48,69 @@ namespace Rhino.Geometry
         }
     }
 
+    /// <summary>
+    /// A polyline as a curve: parameter i at vertex i.
+    /// </summary>
     public class PolylineCurve : Curve
     {
+        internal readonly List<Point3d> points;
+
         public PolylineCurve(IEnumerable<Point3d> points)
         {
-            throw new NotImplementedException();
+            this.points = new List<Point3d>(points);
         }
 
-        public override Interval Domain => throw new NotImplementedException();
+        public override bool IsValid => points.Count >= 2;
 
-        public override Point3d PointAt(double t) => throw new NotImplementedException();
+        public override Interval Domain => new Interval(0, points.Count - 1);
 
-        public override GeometryBase Duplicate() => throw new NotImplementedException();
+        public override Point3d PointAt(double t)
+        {
+            int i = Math.Max(0, Math.Min(points.Count - 2, (int)Math.Floor(t)));
+            return new Line(points[i], points[i + 1]).PointAt(t - i);
+        }
 
-        public override bool Transform(Transform xform) => throw new NotImplementedException();
+        internal override double[] SampleParameters() => Enumerable.Range(0, points.Count).Select(i => (double)i).ToArray();
+
+        internal override Polyline PolylinePoints() => new Polyline(points);
+
+        internal override Curve TrimCore(double t0, double t1)
+        {
+            var piece = new List<Point3d> { PointAt(t0) };
+            for (int i = (int)Math.Floor(t0) + 1; i < t1; i++)
+                piece.Add(points[i]);
+            piece.Add(PointAt(t1));
+            return new PolylineCurve(piece);
+        }
+
+        public override Curve[] DuplicateSegments()
+        {
+            return Enumerable.Range(0, points.Count - 1).Select(i => (Curve)new LineCurve(points[i], points[i + 1])).ToArray();
+        }
+
+        public override bool Reverse()
+        {
+            points.Reverse();
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => new PolylineCurve(points);
+
+        public override bool Transform(Transform xform)
+        {
+            for (int i = 0; i < points.Count; i++)
+            {
+                var p = points[i];
+                p.Transform(xform);
+                points[i] = p;
+            }
+            return true;
+        }
     }
 
+    /// <summary>
+    /// An arc or circle as a curve: the parameter is the angle in the arc's plane.
+    /// </summary>
     public class ArcCurve : Curve
     {
         public ArcCurve(Arc arc)
@@ -61,13 +122,52 @@ namespace Rhino.Geometry
 
         public bool IsCompleteCircle => Arc.IsCircle;
 
-        public override Interval Domain => throw new NotImplementedException();
+        public override bool IsValid => Arc.IsValid;
 
-        public override Point3d PointAt(double t) => throw new NotImplementedException();
+        public override Interval Domain => new Interval(Arc.StartAngle, Arc.EndAngle);
 
-        public override GeometryBase Duplicate() => throw new NotImplementedException();
+        public override Point3d PointAt(double t) => Arc.PointAt(t);
 
-        public override bool Transform(Transform xform) => throw new NotImplementedException();
+        public override bool IsClosed => Arc.IsCircle;
+
+        internal override double[] SampleParameters()
+        {
+            int n = Math.Max(4, (int)Math.Ceiling(Arc.Angle / (Math.PI / 32)));
+            return Enumerable.Range(0, n + 1).Select(i => Domain.ParameterAt((double)i / n)).ToArray();
+        }
+
+        internal override bool TryGetArc(out Arc arc, double tolerance)
+        {
+            arc = Arc;
+            return Arc.IsValid;
+        }
+
+        internal override Curve TrimCore(double t0, double t1)
+        {
+            return new ArcCurve(new Arc(Arc.Plane, Arc.Radius, 0) { StartAngle = t0, EndAngle = t1 });
+        }
+
+        /// <summary>
+        /// Mirrors the plane's Y axis, so that angle a becomes -a and the arc runs the other way.
+        /// </summary>
+        public override bool Reverse()
+        {
+            var plane = new Plane(Arc.Center, Arc.Plane.XAxis, -Arc.Plane.YAxis);
+            Arc = new Arc(plane, Arc.Radius, 0) { StartAngle = -Arc.EndAngle, EndAngle = -Arc.StartAngle };
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => new ArcCurve(Arc);
+
+        public override bool Transform(Transform xform)
+        {
+            Point3d o = Arc.Center, x = o + Arc.Plane.XAxis * Arc.Radius, y = o + Arc.Plane.YAxis * Arc.Radius;
+            o.Transform(xform);
+            x.Transform(xform);
+            y.Transform(xform);
+            Arc = new Arc(new Plane(o, x - o, y - o), o.DistanceTo(x), 0) { StartAngle = Arc.StartAngle, EndAngle = Arc.EndAngle };
+            return true;
+        }
     }
 
     /// <summary>
@@ -117,13 +217,19 @@ namespace Rhino.Geometry
             var domain = Domain;
             t = Math.Max(domain.T0, Math.Min(domain.T1, t));
             // Span: knots index k with full-vector knots u[k] <= t < u[k+1]; full vector u[i] = knots[i-1] clamped.
-            int span = degree;
-            while (span < n - 1 && Knot(span + 1) <= t)
-                span++;
-            var x = new double[degree + 1];
-            var y = new double[degree + 1];
-            var z = new double[degree + 1];
-            var w = new double[degree + 1];
+            int span = degree, high = n - 1;
+            while (span < high)
+            {
+                int mid = (span + high + 1) / 2;
+                if (Knot(mid) <= t)
+                    span = mid;
+                else
+                    high = mid - 1;
+            }
+            Span<double> x = stackalloc double[degree + 1];
+            Span<double> y = stackalloc double[degree + 1];
+            Span<double> z = stackalloc double[degree + 1];
+            Span<double> w = stackalloc double[degree + 1];
             for (int j = 0; j <= degree; j++)
             {
                 int i = span - degree + j;
@@ -153,6 +259,206 @@ namespace Rhino.Geometry
         /// The full (textbook) knot vector's i-th knot: Rhino's knots with the end knots repeated once more.
         /// </summary>
         private double Knot(int i) => knots[Math.Max(0, Math.Min(knots.Length - 1, i - 1))];
+
+
+        internal override double[] SampleParameters()
+        {
+            var domain = Domain;
+            var breaks = knots.Where(domain.IncludesParameter).Distinct().ToArray();
+            int parts = degree == 1 ? 1 : 4;
+            var result = new List<double> { breaks[0] };
+            for (int i = 0; i + 1 < breaks.Length; i++)
+                for (int j = 1; j <= parts; j++)
+                    result.Add(breaks[i] + (breaks[i + 1] - breaks[i]) * j / parts);
+            return result.ToArray();
+        }
+
+        internal override Polyline PolylinePoints() => degree == 1 ? new Polyline(controlPoints) : null;
+
+        /// <summary>
+        /// The piece between t0 and t1: each cut is a knot inserted up to multiplicity degree + 1.
+        /// </summary>
+        internal override Curve TrimCore(double t0, double t1)
+        {
+            var full = new List<double> { knots[0] };
+            full.AddRange(knots);
+            full.Add(knots[knots.Length - 1]);
+            var cvs = controlPoints.Select((c, i) =>
+            {
+                double w = weights == null ? 1 : weights[i];
+                return new[] { c.X * w, c.Y * w, c.Z * w, w };
+            }).ToList();
+            Cut(full, cvs, t0, true);
+            Cut(full, cvs, t1, false);
+            return new NurbsCurve(degree, full.Skip(1).Take(full.Count - 2).ToArray(),
+                cvs.Select(c => new Point3d(c[0] / c[3], c[1] / c[3], c[2] / c[3])).ToArray(),
+                weights == null ? null : cvs.Select(c => c[3]).ToArray());
+        }
+
+        /// <summary>
+        /// Splits the curve (full knot vector, homogeneous control points) at t and keeps the part after or before it.
+        /// </summary>
+        private void Cut(List<double> full, List<double[]> cvs, double t, bool keepAfter)
+        {
+            if (t <= full[0] || t >= full[full.Count - 1])
+                return;
+            // A knot within rounding of t is taken as t itself.
+            double near = full.MinBy(k => Math.Abs(k - t));
+            if (Math.Abs(near - t) <= 1e-12 * (full[full.Count - 1] - full[0]))
+                t = near;
+            for (int r = full.Count(k => k == t); r < degree + 1; r++)
+                InsertKnot(full, cvs, t);
+            int first = full.IndexOf(t);
+            if (keepAfter)
+            {
+                full.RemoveRange(0, first);
+                cvs.RemoveRange(0, first);
+            }
+            else
+            {
+                full.RemoveRange(first + degree + 1, full.Count - first - degree - 1);
+                cvs.RemoveRange(first, cvs.Count - first);
+            }
+        }
+
+        /// <summary>
+        /// Boehm's knot insertion, once, in the full knot vector.
+        /// </summary>
+        private void InsertKnot(List<double> full, List<double[]> cvs, double t)
+        {
+            int n = cvs.Count, span = degree;
+            while (span < n - 1 && full[span + 1] <= t)
+                span++;
+            var inserted = new List<double[]>(n + 1);
+            for (int i = 0; i <= n; i++)
+            {
+                if (i <= span - degree)
+                    inserted.Add(cvs[i]);
+                else if (i > span)
+                    inserted.Add(cvs[i - 1]);
+                else
+                {
+                    double a = (t - full[i]) / (full[i + degree] - full[i]);
+                    inserted.Add(cvs[i].Zip(cvs[i - 1], (p, q) => a * p + (1 - a) * q).ToArray());
+                }
+            }
+            full.Insert(span + 1, t);
+            cvs.Clear();
+            cvs.AddRange(inserted);
+        }
+
+        /// <summary>
+        /// Global interpolation (Piegl and Tiller): parameters by chord length or uniform, knots by averaging
+        /// them, control points from the linear system that puts the curve through each point at its parameter.
+        /// </summary>
+        internal static NurbsCurve Interpolate(IList<Point3d> points, int degree, bool chordLength)
+        {
+            int n = points.Count, p = Math.Max(1, Math.Min(degree, n - 1));
+            var u = new double[n];
+            for (int i = 1; i < n; i++)
+                u[i] = u[i - 1] + (chordLength ? points[i].DistanceTo(points[i - 1]) : 1);
+            var full = new double[n + p + 1];
+            for (int i = 0; i <= p; i++)
+            {
+                full[i] = u[0];
+                full[n + i] = u[n - 1];
+            }
+            for (int j = 1; j < n - p; j++)
+                full[j + p] = u.Skip(j).Take(p).Average();
+            var matrix = new double[n, n];
+            var rhs = new double[n, 3];
+            for (int i = 0; i < n; i++)
+            {
+                int span = p;
+                while (span < n - 1 && full[span + 1] <= u[i])
+                    span++;
+                var basis = Basis(full, p, span, u[i]);
+                for (int j = 0; j <= p; j++)
+                    matrix[i, span - p + j] = basis[j];
+                rhs[i, 0] = points[i].X;
+                rhs[i, 1] = points[i].Y;
+                rhs[i, 2] = points[i].Z;
+            }
+            Solve(matrix, rhs);
+            var cvs = Enumerable.Range(0, n).Select(i => new Point3d(rhs[i, 0], rhs[i, 1], rhs[i, 2])).ToArray();
+            return new NurbsCurve(p, full.Skip(1).Take(full.Length - 2).ToArray(), cvs);
+        }
+
+        /// <summary>
+        /// The degree + 1 basis functions that are not zero at t in the given span (Cox-de Boor).
+        /// </summary>
+        private static double[] Basis(double[] full, int p, int span, double t)
+        {
+            var values = new double[p + 1];
+            var left = new double[p + 1];
+            var right = new double[p + 1];
+            values[0] = 1;
+            for (int j = 1; j <= p; j++)
+            {
+                left[j] = t - full[span + 1 - j];
+                right[j] = full[span + j] - t;
+                double saved = 0;
+                for (int r = 0; r < j; r++)
+                {
+                    double temp = values[r] / (right[r + 1] + left[j - r]);
+                    values[r] = saved + right[r + 1] * temp;
+                    saved = left[j - r] * temp;
+                }
+                values[j] = saved;
+            }
+            return values;
+        }
+
+        /// <summary>
+        /// Gaussian elimination with partial pivoting; the solution replaces the right-hand sides.
+        /// </summary>
+        private static void Solve(double[,] a, double[,] b)
+        {
+            int n = a.GetLength(0), m = b.GetLength(1);
+            for (int col = 0; col < n; col++)
+            {
+                int pivot = col;
+                for (int r = col + 1; r < n; r++)
+                {
+                    if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col]))
+                        pivot = r;
+                }
+                for (int c = 0; c < n; c++)
+                    (a[col, c], a[pivot, c]) = (a[pivot, c], a[col, c]);
+                for (int c = 0; c < m; c++)
+                    (b[col, c], b[pivot, c]) = (b[pivot, c], b[col, c]);
+                for (int r = col + 1; r < n; r++)
+                {
+                    double f = a[r, col] / a[col, col];
+                    if (f == 0)
+                        continue;
+                    for (int c = col; c < n; c++)
+                        a[r, c] -= f * a[col, c];
+                    for (int c = 0; c < m; c++)
+                        b[r, c] -= f * b[col, c];
+                }
+            }
+            for (int row = n - 1; row >= 0; row--)
+            {
+                for (int c = 0; c < m; c++)
+                {
+                    double sum = b[row, c];
+                    for (int k = row + 1; k < n; k++)
+                        sum -= a[row, k] * b[k, c];
+                    b[row, c] = sum / a[row, row];
+                }
+            }
+        }
+
+        public override bool Reverse()
+        {
+            Array.Reverse(controlPoints);
+            if (weights != null)
+                Array.Reverse(weights);
+            double a = knots[0], b = knots[knots.Length - 1];
+            knots = knots.Reverse().Select(k => a + b - k).ToArray();
+            return true;
+        }
 
         public override GeometryBase Duplicate()
         {
@@ -193,6 +499,10 @@ namespace Rhino.Geometry
         public double Weight { get; set; }
     }
 
+    /// <summary>
+    /// A chain of curve segments (gaps allowed). The domain starts at the first segment's start and gives each
+    /// segment a stretch as long as its own domain.
+    /// </summary>
     public class PolyCurve : Curve
     {
         internal readonly List<Curve> segments = new List<Curve>();
@@ -203,22 +513,170 @@ namespace Rhino.Geometry
 
         public int SegmentCount => segments.Count;
 
-        public bool Append(Curve curve) => throw new NotImplementedException();
+        /// <summary>
+        /// Appends a copy of the curve as the next segment (a polycurve stays nested); false for an invalid curve.
+        /// </summary>
+        public bool Append(Curve curve)
+        {
+            if (curve == null || !curve.IsValid)
+                return false;
+            segments.Add(curve.DuplicateCurve());
+            return true;
+        }
 
-        public bool Append(Arc arc) => throw new NotImplementedException();
+        public bool Append(Arc arc) => arc.IsValid && Append(new ArcCurve(arc));
 
-        public PolyCurve DuplicatePolyCurve() => throw new NotImplementedException();
+        public PolyCurve DuplicatePolyCurve()
+        {
+            var copy = new PolyCurve();
+            copy.segments.AddRange(segments.Select(s => s.DuplicateCurve()));
+            return copy;
+        }
 
-        public bool RemoveNesting() => throw new NotImplementedException();
+        /// <summary>
+        /// The segments with nested polycurves replaced by their own segments, all the way down.
+        /// </summary>
+        internal IEnumerable<Curve> Explode() => segments.SelectMany(s => s is PolyCurve nested ? nested.Explode() : new[] { s });
 
-        public bool MakeClosed(double tolerance) => throw new NotImplementedException();
+        /// <summary>
+        /// Replaces nested polycurves by their segments; false when there were none.
+        /// </summary>
+        public bool RemoveNesting()
+        {
+            if (!segments.Any(s => s is PolyCurve))
+                return false;
+            var flat = Explode().ToList();
+            segments.Clear();
+            segments.AddRange(flat);
+            return true;
+        }
 
-        public override Interval Domain => throw new NotImplementedException();
+        /// <summary>
+        /// Closes a gap between end and start no wider than tolerance (any gap when tolerance is 0) with a line segment.
+        /// </summary>
+        public bool MakeClosed(double tolerance)
+        {
+            if (segments.Count == 0)
+                return false;
+            if (IsClosed)
+                return true;
+            if (tolerance > 0 && PointAtEnd.DistanceTo(PointAtStart) > tolerance)
+                return false;
+            segments.Add(new LineCurve(PointAtEnd, PointAtStart));
+            return true;
+        }
 
-        public override Point3d PointAt(double t) => throw new NotImplementedException();
+        public override bool IsValid => segments.Count > 0 && segments.All(s => s.IsValid);
 
-        public override GeometryBase Duplicate() => throw new NotImplementedException();
+        public override Interval Domain
+        {
+            get
+            {
+                if (segments.Count == 0)
+                    return new Interval(0, 0);
+                double t0 = segments[0].Domain.T0;
+                return new Interval(t0, t0 + segments.Sum(s => s.Domain.Length));
+            }
+        }
 
-        public override bool Transform(Transform xform) => throw new NotImplementedException();
+        /// <summary>
+        /// Where each segment's stretch of the polycurve domain starts.
+        /// </summary>
+        private double[] SegmentStarts()
+        {
+            var starts = new double[segments.Count];
+            double start = segments[0].Domain.T0;
+            for (int i = 0; i < segments.Count; i++)
+            {
+                starts[i] = start;
+                start += segments[i].Domain.Length;
+            }
+            return starts;
+        }
+
+        public override Point3d PointAt(double t)
+        {
+            var starts = SegmentStarts();
+            int i = segments.Count - 1;
+            while (i > 0 && t < starts[i])
+                i--;
+            var domain = segments[i].Domain;
+            return segments[i].PointAt(domain.T0 + Math.Max(0, Math.Min(domain.Length, t - starts[i])));
+        }
+
+        internal override double[] SampleParameters()
+        {
+            var starts = SegmentStarts();
+            var result = new List<double>();
+            for (int i = 0; i < segments.Count; i++)
+            {
+                double t0 = segments[i].Domain.T0;
+                foreach (double t in segments[i].SampleParameters())
+                {
+                    double u = starts[i] + t - t0;
+                    if (result.Count == 0 || u > result[result.Count - 1])
+                        result.Add(u);
+                }
+            }
+            return result.ToArray();
+        }
+
+        /// <summary>
+        /// The vertices of a gapless chain of straight segments; otherwise null.
+        /// </summary>
+        internal override Polyline PolylinePoints()
+        {
+            var result = new Polyline();
+            foreach (var segment in Explode())
+            {
+                var part = segment.PolylinePoints();
+                if (part == null)
+                    return null;
+                if (result.Count > 0)
+                {
+                    if (result[result.Count - 1].DistanceTo(part[0]) > ZeroTolerance)
+                        return null;
+                    part.RemoveAt(0);
+                }
+                result.AddRange(part);
+            }
+            return result.Count >= 2 ? result : null;
+        }
+
+        internal override Curve TrimCore(double t0, double t1)
+        {
+            var starts = SegmentStarts();
+            var piece = new PolyCurve();
+            double eps = 1e-12 * Math.Abs(Domain.Length);
+            for (int i = 0; i < segments.Count; i++)
+            {
+                var domain = segments[i].Domain;
+                double start = starts[i], end = start + domain.Length;
+                double a = Math.Max(t0, start), b = Math.Min(t1, end);
+                if (b - a <= eps)
+                    continue;
+                var part = a <= start && b >= end ? segments[i].DuplicateCurve() : segments[i].TrimCore(domain.T0 + a - start, domain.T0 + b - start);
+                if (part != null)
+                    piece.segments.Add(part);
+            }
+            return piece.segments.Count > 0 ? piece : null;
+        }
+
+        public override Curve[] DuplicateSegments() => Explode().SelectMany(s => s.DuplicateSegments()).ToArray();
+
+        public override bool Reverse()
+        {
+            segments.Reverse();
+            return segments.Select(s => s.Reverse()).ToList().All(ok => ok);
+        }
+
+        public override GeometryBase Duplicate() => DuplicatePolyCurve();
+
+        public override bool Transform(Transform xform)
+        {
+            foreach (var s in segments)
+                s.Transform(xform);
+            return true;
+        }
     }
 }

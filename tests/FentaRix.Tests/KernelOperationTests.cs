@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using FentaRix.Library;
+using Rhino.Geometry;
+using Xunit;
+
+namespace FentaRix.Tests
+{
+    public class KernelOperationTests
+    {
+        private static Point3d P(double x, double y, double z = 0) => new Point3d(x, y, z);
+
+        private static double Area(Brep brep) => AreaMassProperties.Compute(brep).Area;
+
+        private static Curve Rectangle(double x0, double y0, double x1, double y1)
+        {
+            return new PolylineCurve(new[] { P(x0, y0), P(x1, y0), P(x1, y1), P(x0, y1), P(x0, y0) });
+        }
+
+        /// <summary>
+        /// A four-sided face through its corners, as a component would get it from an edge surface.
+        /// </summary>
+        private static Brep Quad(Point3d a, Point3d b, Point3d c, Point3d d)
+        {
+            return Brep.CreateEdgeSurface(new Curve[] { new LineCurve(a, b), new LineCurve(b, c), new LineCurve(c, d), new LineCurve(d, a) });
+        }
+
+        private static Brep CircleFace()
+        {
+            var circle = new ArcCurve(new Arc(new Plane(P(5, 5), Vector3d.ZAxis), 2, 2 * Math.PI));
+            return Brep.CreatePlanarBreps(circle, 0.001)[0];
+        }
+
+        private static Point3d Center(BrepFace face) => face.PointAt(face.Domain(0).Mid, face.Domain(1).Mid);
+
+        [Fact]
+        public void IdentifyClosedRegions_GivesTheOuterLoopFirstThenItsPartsByArea()
+        {
+            var split = CurveLibrary.IdentifyClosedRegions(new List<Curve> { Rectangle(0, 0, 4, 4), new LineCurve(P(1, 0), P(1, 4)) }, 0.001);
+            Assert.Equal(16, Area(split.MaxSurface), 6);
+            Assert.Equal(16, split.MaxOutline.GetLength(), 6);
+            Assert.True(split.MaxOutline.IsClosed);
+            Assert.Equal(2, split.OtherCount);
+            Assert.Equal(new[] { 12.0, 4.0 }, split.OtherSurfaces.Select(b => Math.Round(Area(b), 6)));
+            Assert.Equal(2, split.OtherOutlines.Count);
+
+            var overlap = CurveLibrary.IdentifyClosedRegions(new List<Curve> { Rectangle(0, 0, 4, 2), Rectangle(3, 1, 6, 4) }, 0.001);
+            Assert.Equal(16, Area(overlap.MaxSurface), 6);
+            Assert.Equal(new[] { 8.0, 7.0, 1.0 }, overlap.OtherSurfaces.Select(b => Math.Round(Area(b), 6)));
+
+            var open = CurveLibrary.IdentifyClosedRegions(new List<Curve> { new LineCurve(P(0, 0), P(2, 2)), new LineCurve(P(0, 2), P(2, 0)), new LineCurve(P(5, 0), P(5, 3)) }, 0.001);
+            Assert.Null(open.MaxSurface);
+            Assert.Equal(0, open.OtherCount);
+        }
+
+        [Fact]
+        public void CreateBrepShell_HollowsABoxThroughItsOpenTop()
+        {
+            Point3d[] c = { P(0, 0, 0), P(2, 0, 0), P(2, 2, 0), P(0, 2, 0), P(0, 0, 2), P(2, 0, 2), P(2, 2, 2), P(0, 2, 2) };
+            var sides = new[] { Quad(c[0], c[3], c[2], c[1]), Quad(c[4], c[5], c[6], c[7]), Quad(c[0], c[1], c[5], c[4]), Quad(c[1], c[2], c[6], c[5]), Quad(c[2], c[3], c[7], c[6]), Quad(c[3], c[0], c[4], c[7]) };
+            var box = Brep.JoinBreps(sides, 0.001)[0];
+            int top = box.Faces.Select(Center).ToList().FindIndex(p => Math.Abs(p.Z - 2) < 1e-9);
+
+            var shell = SurfaceLibrary.CreateBrepShell(box, new List<int> { top }, 0.2, false, 0.001);
+            Assert.True(shell.Success, shell.Message);
+            var brep = Assert.Single(shell.ShellBreps);
+            Assert.True(brep.IsValid);
+            Assert.True(brep.IsSolid);
+            Assert.Equal(14, brep.Faces.Count);
+            var centers = brep.Faces.Select(Center).ToList();
+            Assert.All(box.Faces.Where((f, i) => i != top).Select(Center), p => Assert.Contains(centers, q => q.DistanceTo(p) < 1e-6));
+            var corners = (from x in new[] { 0.0, 2 } from y in new[] { 0.0, 2 } from z in new[] { 0.0, 2 } select P(x, y, z))
+                .Concat(from x in new[] { 0.2, 1.8 } from y in new[] { 0.2, 1.8 } from z in new[] { 0.2, 2 } select P(x, y, z));
+            Assert.Equal(16, brep.Vertices.Count);
+            Assert.All(corners, p => Assert.Contains(brep.Vertices, v => v.Location.DistanceTo(p) < 1e-6));
+
+            var merged = SurfaceLibrary.CreateBrepShell(box, new List<int> { top }, 0.2, true, 0.001);
+            Assert.True(merged.Success, merged.Message);
+            Assert.True(merged.ShellBreps[0].Faces.Count < 14);
+            Assert.Equal(Area(brep), Area(merged.ShellBreps[0]), 6);
+
+            Assert.Equal("请提供至少一个要移除的面索引", SurfaceLibrary.CreateBrepShell(box, new List<int>(), 0.2, false, 0.001).Message);
+            var outOfRange = SurfaceLibrary.CreateBrepShell(box, new List<int> { 6, -1 }, 0.2, false, 0.001);
+            Assert.Equal("没有有效的面索引可以移除", outOfRange.Message);
+            Assert.Contains("6, -1", outOfRange.Warnings[0]);
+            Assert.Equal("厚度必须大于0", SurfaceLibrary.CreateBrepShell(box, new List<int> { top }, 0, false, 0.001).Message);
+        }
+
+        [Fact]
+        public void CreateBlendSurface_RunsFromEdgeToEdgeAndKeepsTangency()
+        {
+            var a = Quad(P(0, 0), P(1, 0), P(1, 4), P(0, 4));
+            var b = Quad(P(2, 0, 1), P(3, 0, 1), P(3, 4, 1), P(2, 4, 1));
+            int edgeA = a.Edges.ToList().FindIndex(e => Math.Abs(e.PointAtStart.X - 1) + Math.Abs(e.PointAtEnd.X - 1) < 1e-9);
+            int edgeB = b.Edges.ToList().FindIndex(e => Math.Abs(e.PointAtStart.X - 2) + Math.Abs(e.PointAtEnd.X - 2) < 1e-9);
+            bool reverseB = (a.Edges[edgeA].PointAtStart.Y < 2) != (b.Edges[edgeB].PointAtStart.Y < 2);
+
+            for (int continuity = 0; continuity <= 2; continuity++)
+            {
+                var blend = SurfaceLibrary.CreateBlendSurface(a, b, edgeA, edgeB, false, reverseB, continuity, continuity);
+                Assert.True(blend.Success, blend.Message);
+                var face = Assert.Single(blend.BlendSurfaces).Faces[0];
+                Interval u = face.Domain(0), v = face.Domain(1);
+                for (double s = 0; s <= 1; s += 0.25)
+                {
+                    var start = face.PointAt(u.ParameterAt(s), v.T0);
+                    var end = face.PointAt(u.ParameterAt(s), v.T1);
+                    Assert.Equal(0, start.DistanceTo(P(1, start.Y, 0)), 6);
+                    Assert.Equal(0, end.DistanceTo(P(2, end.Y, 1)), 6);
+                    double tiltA = Vector3d.VectorAngle(face.NormalAt(u.ParameterAt(s), v.T0), Vector3d.ZAxis);
+                    double tiltB = Vector3d.VectorAngle(face.NormalAt(u.ParameterAt(s), v.T1), Vector3d.ZAxis);
+                    tiltA = Math.Min(tiltA, Math.PI - tiltA);
+                    tiltB = Math.Min(tiltB, Math.PI - tiltB);
+                    if (continuity == 0)
+                        Assert.True(tiltA > 0.5);
+                    else
+                        Assert.True(tiltA < 1e-6 && tiltB < 1e-6);
+                }
+            }
+
+            Assert.Equal("边缘A索引 9 超出范围 (0-3)", SurfaceLibrary.CreateBlendSurface(a, b, 9, edgeB, false, false, 1, 1).Message);
+            Assert.Equal("连续性值必须在0-2之间", SurfaceLibrary.CreateBlendSurface(a, b, edgeA, edgeB, false, false, 1, 3).Message);
+        }
+
+        [Fact]
+        public void TrimmedCircleFace_IsReportedShrunkAndScatteredInside()
+        {
+            var face = CircleFace();
+            var check = SurfaceLibrary.CheckSurfaceIsTrimmed(face);
+            Assert.Equal(new[] { true }, check.IsTrimmedList);
+            Assert.Equal("All 1 face(s) are trimmed", check.Message);
+            Assert.Equal("All 1 face(s) are untrimmed", SurfaceLibrary.CheckSurfaceIsTrimmed(Quad(P(0, 0), P(1, 0), P(1, 1), P(0, 1))).Message);
+
+            var shrink = SurfaceLibrary.ShrinkTrimmedSurface(face);
+            Assert.Equal(1, shrink.TrimmedCount);
+            var before = face.Faces[0].UnderlyingSurface().GetBoundingBox(true);
+            var after = shrink.ShrunkenBrep.Faces[0].UnderlyingSurface().GetBoundingBox(true);
+            Assert.True(before.Min.X < 2.9 && before.Max.Y > 7.1);
+            Assert.Equal(3, after.Min.X, 2);
+            Assert.Equal(3, after.Min.Y, 2);
+            Assert.Equal(7, after.Max.X, 2);
+            Assert.Equal(7, after.Max.Y, 2);
+            Assert.False(shrink.ShrunkenBrep.Faces[0].IsSurface);
+
+            var scatter = SurfaceLibrary.ScatterObjectsOnSurface(face, new List<GeometryBase> { new Point(P(0, 0)) }, 40, 3, true);
+            Assert.Equal(40, scatter.GeneratedCount);
+            Assert.All(scatter.ScatteredObjects, g => Assert.True(((Point)g).Location.DistanceTo(P(5, 5)) <= 2 + 1e-9));
+        }
+
+        [Fact]
+        public void RefitTrimSurface_FollowsTheCircleOrReportsNoTrimEdge()
+        {
+            var refit = SurfaceLibrary.RefitTrimSurface(CircleFace(), new List<double>(), false, 0.01);
+            Assert.True(refit.Success, refit.Message);
+            Assert.Equal(1, refit.SurfaceCount);
+            Assert.InRange(refit.FitQuality, 0, 0.01);
+            var face = refit.RefittedBreps[0].Faces[0];
+            Interval u = face.Domain(0), v = face.Domain(1);
+            for (double s = 0; s <= 1; s += 0.1)
+            {
+                Assert.Equal(2, face.PointAt(u.ParameterAt(s), v.T0).DistanceTo(P(5, 5)), 2);
+                Assert.Equal(0, face.PointAt(u.ParameterAt(s), v.T1).DistanceTo(P(5, 5)), 2);
+            }
+
+            var untrimmed = SurfaceLibrary.RefitTrimSurface(Quad(P(0, 0), P(1, 0), P(1, 1), P(0, 1)), null, false, 0.01);
+            Assert.False(untrimmed.Success);
+            Assert.StartsWith("No trim edge found", untrimmed.Message);
+        }
+    }
+}
