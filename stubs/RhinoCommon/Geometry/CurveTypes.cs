@@ -276,127 +276,140 @@ namespace Rhino.Geometry
         internal override Polyline PolylinePoints() => degree == 1 ? new Polyline(controlPoints) : null;
 
         /// <summary>
-        /// The piece between t0 and t1: each cut is a knot inserted up to multiplicity degree + 1.
+        /// The piece between t0 and t1, cut out by knot insertion.
         /// </summary>
         internal override Curve TrimCore(double t0, double t1)
         {
-            var full = new List<double> { knots[0] };
-            full.AddRange(knots);
-            full.Add(knots[knots.Length - 1]);
-            var cvs = controlPoints.Select((c, i) =>
+            var k = knots.ToList();
+            var rows = controlPoints.Select((c, i) =>
             {
                 double w = weights == null ? 1 : weights[i];
                 return new[] { c.X * w, c.Y * w, c.Z * w, w };
             }).ToList();
-            Cut(full, cvs, t0, true);
-            Cut(full, cvs, t1, false);
-            return new NurbsCurve(degree, full.Skip(1).Take(full.Count - 2).ToArray(),
-                cvs.Select(c => new Point3d(c[0] / c[3], c[1] / c[3], c[2] / c[3])).ToArray(),
-                weights == null ? null : cvs.Select(c => c[3]).ToArray());
+            Cut(degree, k, rows, t0, t1);
+            return new NurbsCurve(degree, k.ToArray(), rows.Select(c => new Point3d(c[0] / c[3], c[1] / c[3], c[2] / c[3])).ToArray(),
+                weights == null ? null : rows.Select(c => c[3]).ToArray());
         }
 
         /// <summary>
-        /// Splits the curve (full knot vector, homogeneous control points) at t and keeps the part after or before it.
+        /// Keeps the part between a and b of a spline given by its knots (Rhino's form) and control rows (homogeneous
+        /// coordinates, any number per row): both are inserted (Boehm) up to full multiplicity, then the rows and knots
+        /// between them are kept. Cuts within rounding of a knot are taken at that knot.
         /// </summary>
-        private void Cut(List<double> full, List<double[]> cvs, double t, bool keepAfter)
+        internal static void Cut(int degree, List<double> knots, List<double[]> rows, double a, double b)
         {
-            if (t <= full[0] || t >= full[full.Count - 1])
-                return;
-            // A knot within rounding of t is taken as t itself.
-            double near = full.MinBy(k => Math.Abs(k - t));
-            if (Math.Abs(near - t) <= 1e-12 * (full[full.Count - 1] - full[0]))
-                t = near;
-            for (int r = full.Count(k => k == t); r < degree + 1; r++)
-                InsertKnot(full, cvs, t);
-            int first = full.IndexOf(t);
-            if (keepAfter)
+            double first = knots[0], last = knots[knots.Count - 1];
+            double Snap(double t) => knots.Where(x => Math.Abs(x - t) <= 1e-10 * (last - first)).DefaultIfEmpty(Math.Max(first, Math.Min(last, t))).First();
+            a = Snap(a);
+            b = Snap(b);
+            foreach (double t in new[] { a, b })
             {
-                full.RemoveRange(0, first);
-                cvs.RemoveRange(0, first);
-            }
-            else
-            {
-                full.RemoveRange(first + degree + 1, full.Count - first - degree - 1);
-                cvs.RemoveRange(first, cvs.Count - first);
-            }
-        }
-
-        /// <summary>
-        /// Boehm's knot insertion, once, in the full knot vector.
-        /// </summary>
-        private void InsertKnot(List<double> full, List<double[]> cvs, double t)
-        {
-            int n = cvs.Count, span = degree;
-            while (span < n - 1 && full[span + 1] <= t)
-                span++;
-            var inserted = new List<double[]>(n + 1);
-            for (int i = 0; i <= n; i++)
-            {
-                if (i <= span - degree)
-                    inserted.Add(cvs[i]);
-                else if (i > span)
-                    inserted.Add(cvs[i - 1]);
-                else
+                while (knots.Count(x => x == t) < degree)
                 {
-                    double a = (t - full[i]) / (full[i + degree] - full[i]);
-                    inserted.Add(cvs[i].Zip(cvs[i - 1], (p, q) => a * p + (1 - a) * q).ToArray());
+                    double Knot(int i) => knots[Math.Max(0, Math.Min(knots.Count - 1, i - 1))];
+                    int count = rows.Count, span = degree;
+                    while (span < count - 1 && Knot(span + 1) <= t)
+                        span++;
+                    var inserted = new List<double[]>();
+                    for (int i = 0; i <= count; i++)
+                    {
+                        if (i <= span - degree)
+                            inserted.Add(rows[i]);
+                        else if (i > span)
+                            inserted.Add(rows[i - 1]);
+                        else
+                        {
+                            double alpha = (t - Knot(i)) / (Knot(i + degree) - Knot(i));
+                            inserted.Add(rows[i].Select((x, c) => (1 - alpha) * rows[i - 1][c] + alpha * x).ToArray());
+                        }
+                    }
+                    rows.Clear();
+                    rows.AddRange(inserted);
+                    // Full knot u[span + 1] gets t: Rhino index span.
+                    knots.Insert(span, t);
                 }
             }
-            full.Insert(span + 1, t);
-            cvs.Clear();
-            cvs.AddRange(inserted);
+            int ia = knots.IndexOf(a), ib = knots.IndexOf(b);
+            rows.RemoveRange(ib + 1, rows.Count - ib - 1);
+            rows.RemoveRange(0, ia);
+            knots.RemoveRange(ib + degree, knots.Count - ib - degree);
+            knots.RemoveRange(0, ia);
         }
 
         /// <summary>
-        /// Global interpolation (Piegl and Tiller): parameters by chord length or uniform, knots by averaging
-        /// them, control points from the linear system that puts the curve through each point at its parameter.
+        /// Global interpolation (Piegl and Tiller) with chord-length or uniform parameters.
         /// </summary>
         internal static NurbsCurve Interpolate(IList<Point3d> points, int degree, bool chordLength)
         {
-            int n = points.Count, p = Math.Max(1, Math.Min(degree, n - 1));
+            int n = points.Count;
             var u = new double[n];
             for (int i = 1; i < n; i++)
                 u[i] = u[i - 1] + (chordLength ? points[i].DistanceTo(points[i - 1]) : 1);
-            var full = new double[n + p + 1];
-            for (int i = 0; i <= p; i++)
-            {
-                full[i] = u[0];
-                full[n + i] = u[n - 1];
-            }
-            for (int j = 1; j < n - p; j++)
-                full[j + p] = u.Skip(j).Take(p).Average();
-            var matrix = new double[n, n];
-            var rhs = new double[n, 3];
+            var samples = new Point3d[n, 1];
             for (int i = 0; i < n; i++)
-            {
-                int span = p;
-                while (span < n - 1 && full[span + 1] <= u[i])
-                    span++;
-                var basis = Basis(full, p, span, u[i]);
-                for (int j = 0; j <= p; j++)
-                    matrix[i, span - p + j] = basis[j];
-                rhs[i, 0] = points[i].X;
-                rhs[i, 1] = points[i].Y;
-                rhs[i, 2] = points[i].Z;
-            }
-            Solve(matrix, rhs);
-            var cvs = Enumerable.Range(0, n).Select(i => new Point3d(rhs[i, 0], rhs[i, 1], rhs[i, 2])).ToArray();
-            return new NurbsCurve(p, full.Skip(1).Take(full.Length - 2).ToArray(), cvs);
+                samples[i, 0] = points[i];
+            degree = Math.Max(1, Math.Min(degree, n - 1));
+            var cvs = InterpolateRows(degree, u, samples, out double[] knots);
+            return new NurbsCurve(degree, knots, Enumerable.Range(0, n).Select(i => cvs[i, 0]).ToArray());
         }
 
         /// <summary>
-        /// The degree + 1 basis functions that are not zero at t in the given span (Cox-de Boor).
+        /// Control points whose spline of that degree, on knots averaged from the parameters, passes through each
+        /// column of samples at the parameters (one sample row per parameter).
         /// </summary>
-        private static double[] Basis(double[] full, int p, int span, double t)
+        internal static Point3d[,] InterpolateRows(int degree, IList<double> parameters, Point3d[,] samples, out double[] knots)
         {
-            var values = new double[p + 1];
-            var left = new double[p + 1];
-            var right = new double[p + 1];
-            values[0] = 1;
-            for (int j = 1; j <= p; j++)
+            int n = samples.GetLength(0), m = samples.GetLength(1);
+            knots = new double[n + degree - 1];
+            for (int i = 0; i < knots.Length; i++)
             {
-                left[j] = t - full[span + 1 - j];
-                right[j] = full[span + j] - t;
+                // Full knot index i + 1; interior knots average degree consecutive parameters.
+                int j = i + 1 - degree;
+                knots[i] = j <= 0 ? parameters[0] : j >= n - degree ? parameters[n - 1] : parameters.Skip(j).Take(degree).Average();
+            }
+            var matrix = new double[n, n];
+            var rhs = new double[n, 3 * m];
+            for (int i = 0; i < n; i++)
+            {
+                int first = Basis(degree, knots, parameters[i], false, out double[] values);
+                for (int j = 0; j <= degree; j++)
+                    matrix[i, first + j] = values[j];
+                for (int j = 0; j < m; j++)
+                {
+                    rhs[i, 3 * j] = samples[i, j].X;
+                    rhs[i, 3 * j + 1] = samples[i, j].Y;
+                    rhs[i, 3 * j + 2] = samples[i, j].Z;
+                }
+            }
+            Solve(matrix, rhs);
+            var result = new Point3d[n, m];
+            for (int i = 0; i < n; i++)
+                for (int j = 0; j < m; j++)
+                    result[i, j] = new Point3d(rhs[i, 3 * j], rhs[i, 3 * j + 1], rhs[i, 3 * j + 2]);
+            return result;
+        }
+
+        /// <summary>
+        /// The degree + 1 basis functions that do not vanish at t (Cox-de Boor) for knots in Rhino's form; returns the
+        /// index of the first. Outside the domain the end span's polynomials are continued when extrapolate is set, else t is clamped.
+        /// </summary>
+        internal static int Basis(int degree, double[] knots, double t, bool extrapolate, out double[] values)
+        {
+            int count = knots.Length - degree + 1;
+            double Knot(int i) => knots[Math.Max(0, Math.Min(knots.Length - 1, i - 1))];
+            if (!extrapolate)
+                t = Math.Max(Knot(degree), Math.Min(Knot(count), t));
+            int span = degree;
+            while (span < count - 1 && Knot(span + 1) <= t)
+                span++;
+            values = new double[degree + 1];
+            var left = new double[degree + 1];
+            var right = new double[degree + 1];
+            values[0] = 1;
+            for (int j = 1; j <= degree; j++)
+            {
+                left[j] = t - Knot(span + 1 - j);
+                right[j] = Knot(span + j) - t;
                 double saved = 0;
                 for (int r = 0; r < j; r++)
                 {
@@ -406,13 +419,13 @@ namespace Rhino.Geometry
                 }
                 values[j] = saved;
             }
-            return values;
+            return span - degree;
         }
 
         /// <summary>
         /// Gaussian elimination with partial pivoting; the solution replaces the right-hand sides.
         /// </summary>
-        private static void Solve(double[,] a, double[,] b)
+        internal static void Solve(double[,] a, double[,] b)
         {
             int n = a.GetLength(0), m = b.GetLength(1);
             for (int col = 0; col < n; col++)

@@ -483,77 +483,22 @@ namespace Rhino.Geometry
         }
 
         /// <summary>
-        /// A surface of those degrees and counts (uniform clamped knots by parameter averaging) through a count-by-count
+        /// A surface of those degrees and counts (knots by parameter averaging) through a count-by-count
         /// grid of f's points taken evenly over the two intervals.
         /// </summary>
         internal static NurbsSurface Fit(Func<double, double, Point3d> f, Interval uDomain, Interval vDomain, int uDegree, int vDegree, int uCount, int vCount)
         {
             uDegree = Math.Min(uDegree, uCount - 1);
             vDegree = Math.Min(vDegree, vCount - 1);
-            double[] uKnots = AveragedKnots(uDegree, uCount, uDomain), vKnots = AveragedKnots(vDegree, vCount, vDomain);
+            var uParameters = Enumerable.Range(0, uCount).Select(i => uDomain.ParameterAt(i / (uCount - 1.0))).ToArray();
+            var vParameters = Enumerable.Range(0, vCount).Select(j => vDomain.ParameterAt(j / (vCount - 1.0))).ToArray();
             var rows = new Point3d[uCount, vCount];
             for (int i = 0; i < uCount; i++)
                 for (int j = 0; j < vCount; j++)
-                    rows[i, j] = f(uDomain.ParameterAt(i / (uCount - 1.0)), vDomain.ParameterAt(j / (vCount - 1.0)));
-            var inU = Solve(uDegree, uKnots, uDomain, rows);
-            var points = Swap(Solve(vDegree, vKnots, vDomain, Swap(inU)));
+                    rows[i, j] = f(uParameters[i], vParameters[j]);
+            var inU = NurbsCurve.InterpolateRows(uDegree, uParameters, rows, out double[] uKnots);
+            var points = Swap(NurbsCurve.InterpolateRows(vDegree, vParameters, Swap(inU), out double[] vKnots));
             return new NurbsSurface(uDegree, vDegree, uKnots, vKnots, points);
-        }
-
-        private static double[] AveragedKnots(int degree, int count, Interval domain)
-        {
-            var k = new double[count + degree - 1];
-            for (int i = 0; i < k.Length; i++)
-            {
-                // Full knot index i + 1; interior knots average degree consecutive sample parameters.
-                int j = i + 1 - degree;
-                double t = j <= 0 ? 0 : j >= count - degree ? 1 : Enumerable.Range(j, degree).Sum(x => x / (count - 1.0)) / degree;
-                k[i] = domain.ParameterAt(t);
-            }
-            return k;
-        }
-
-        /// <summary>
-        /// Interpolation along the first index: control points whose curve passes through each column's samples.
-        /// </summary>
-        private static Point3d[,] Solve(int degree, double[] knots, Interval domain, Point3d[,] samples)
-        {
-            int n = samples.GetLength(0), m = samples.GetLength(1);
-            var a = new double[n, n];
-            for (int r = 0; r < n; r++)
-            {
-                int first = Basis(degree, knots, domain.ParameterAt(r / (n - 1.0)), false, out double[] values);
-                for (int c = 0; c <= degree; c++)
-                    a[r, first + c] = values[c];
-            }
-            var x = new Point3d[n, m];
-            for (int j = 0; j < m; j++)
-            {
-                var matrix = (double[,])a.Clone();
-                var rhs = Enumerable.Range(0, n).Select(i => samples[i, j]).ToArray();
-                for (int col = 0; col < n; col++)
-                {
-                    int pivot = col;
-                    for (int r = col + 1; r < n; r++)
-                        if (Math.Abs(matrix[r, col]) > Math.Abs(matrix[pivot, col]))
-                            pivot = r;
-                    for (int c = 0; c < n; c++)
-                        (matrix[col, c], matrix[pivot, c]) = (matrix[pivot, c], matrix[col, c]);
-                    (rhs[col], rhs[pivot]) = (rhs[pivot], rhs[col]);
-                    for (int r = 0; r < n; r++)
-                    {
-                        if (r == col || matrix[r, col] == 0)
-                            continue;
-                        double factor = matrix[r, col] / matrix[col, col];
-                        for (int c = col; c < n; c++)
-                            matrix[r, c] -= factor * matrix[col, c];
-                        rhs[r] = rhs[r] - (Vector3d)rhs[col] * factor;
-                    }
-                }
-                for (int i = 0; i < n; i++)
-                    x[i, j] = rhs[i] / matrix[i, i];
-            }
-            return x;
         }
 
         private static T[,] Swap<T>(T[,] a)
@@ -565,39 +510,6 @@ namespace Rhino.Geometry
                 for (int j = 0; j < a.GetLength(1); j++)
                     t[j, i] = a[i, j];
             return t;
-        }
-
-        /// <summary>
-        /// The degree + 1 basis functions that do not vanish at t (Cox-de Boor); returns the index of the first.
-        /// Outside the domain the end span's polynomials are continued when extrapolate is set, else t is clamped.
-        /// </summary>
-        internal static int Basis(int degree, double[] knots, double t, bool extrapolate, out double[] values)
-        {
-            int count = knots.Length - degree + 1;
-            double Knot(int i) => knots[Math.Max(0, Math.Min(knots.Length - 1, i - 1))];
-            if (!extrapolate)
-                t = Math.Max(Knot(degree), Math.Min(Knot(count), t));
-            int span = degree;
-            while (span < count - 1 && Knot(span + 1) <= t)
-                span++;
-            values = new double[degree + 1];
-            var left = new double[degree + 1];
-            var right = new double[degree + 1];
-            values[0] = 1;
-            for (int j = 1; j <= degree; j++)
-            {
-                left[j] = t - Knot(span + 1 - j);
-                right[j] = Knot(span + j) - t;
-                double saved = 0;
-                for (int r = 0; r < j; r++)
-                {
-                    double temp = values[r] / (right[r + 1] + left[j - r]);
-                    values[r] = saved + right[r + 1] * temp;
-                    saved = left[j - r] * temp;
-                }
-                values[j] = saved;
-            }
-            return span - degree;
         }
 
         public NurbsSurfacePointList Points => new NurbsSurfacePointList(this);
@@ -629,8 +541,8 @@ namespace Rhino.Geometry
         /// </summary>
         internal Point3d Evaluate(double u, double v, bool extrapolate)
         {
-            int iu = Basis(degrees[0], knots[0], u, extrapolate, out double[] bu);
-            int iv = Basis(degrees[1], knots[1], v, extrapolate, out double[] bv);
+            int iu = NurbsCurve.Basis(degrees[0], knots[0], u, extrapolate, out double[] bu);
+            int iv = NurbsCurve.Basis(degrees[1], knots[1], v, extrapolate, out double[] bv);
             double x = 0, y = 0, z = 0, w = 0;
             for (int a = 0; a < bu.Length; a++)
             {
@@ -652,7 +564,7 @@ namespace Rhino.Geometry
         internal NurbsCurve ExtractIsoCurve(int direction, double c)
         {
             var s = direction == 0 ? this : Transposed();
-            int first = Basis(s.degrees[1], s.knots[1], c, false, out double[] b);
+            int first = NurbsCurve.Basis(s.degrees[1], s.knots[1], c, false, out double[] b);
             int n = s.controlPoints.GetLength(0);
             var points = new Point3d[n];
             var w = new double[n];
@@ -685,10 +597,6 @@ namespace Rhino.Geometry
                 return Transposed().SubSurface(0, a, b).Transposed();
             int p = degrees[0], m = controlPoints.GetLength(1);
             var k = knots[0].ToList();
-            // Cuts within rounding of a knot are taken at that knot.
-            double Snap(double t) => k.Where(x => Math.Abs(x - t) <= 1e-10 * (k[k.Count - 1] - k[0])).DefaultIfEmpty(t).First();
-            a = Snap(a);
-            b = Snap(b);
             // Homogeneous rows: each u index holds the weighted points of its row.
             var rows = new List<double[]>();
             for (int i = 0; i < controlPoints.GetLength(0); i++)
@@ -705,45 +613,19 @@ namespace Rhino.Geometry
                 }
                 rows.Add(row);
             }
-            foreach (double t in new[] { a, b })
-            {
-                while (k.Count(x => x == t) < p)
-                {
-                    double Knot(int i) => k[Math.Max(0, Math.Min(k.Count - 1, i - 1))];
-                    int count = rows.Count, span = p;
-                    while (span < count - 1 && Knot(span + 1) <= t)
-                        span++;
-                    var inserted = new List<double[]>();
-                    for (int i = 0; i <= count; i++)
-                    {
-                        if (i <= span - p)
-                            inserted.Add(rows[i]);
-                        else if (i > span)
-                            inserted.Add(rows[i - 1]);
-                        else
-                        {
-                            double alpha = (t - Knot(i)) / (Knot(i + p) - Knot(i));
-                            inserted.Add(rows[i].Select((x, c) => (1 - alpha) * rows[i - 1][c] + alpha * x).ToArray());
-                        }
-                    }
-                    rows = inserted;
-                    // Full knot u[span + 1] gets t: Rhino index span.
-                    k.Insert(span, t);
-                }
-            }
-            int ia = k.IndexOf(a), ib = k.IndexOf(b);
-            var points = new Point3d[ib - ia + 1, m];
-            var weights = new double[ib - ia + 1, m];
-            for (int i = ia; i <= ib; i++)
+            NurbsCurve.Cut(p, k, rows, a, b);
+            var points = new Point3d[rows.Count, m];
+            var weights = new double[rows.Count, m];
+            for (int i = 0; i < rows.Count; i++)
             {
                 for (int j = 0; j < m; j++)
                 {
                     double w = rows[i][4 * j + 3];
-                    points[i - ia, j] = new Point3d(rows[i][4 * j] / w, rows[i][4 * j + 1] / w, rows[i][4 * j + 2] / w);
-                    weights[i - ia, j] = w;
+                    points[i, j] = new Point3d(rows[i][4 * j] / w, rows[i][4 * j + 1] / w, rows[i][4 * j + 2] / w);
+                    weights[i, j] = w;
                 }
             }
-            return new NurbsSurface(p, degrees[1], k.GetRange(ia, ib - ia + p).ToArray(), (double[])knots[1].Clone(), points, this.weights == null ? null : weights);
+            return new NurbsSurface(p, degrees[1], k.ToArray(), (double[])knots[1].Clone(), points, this.weights == null ? null : weights);
         }
 
         public override GeometryBase Duplicate()
