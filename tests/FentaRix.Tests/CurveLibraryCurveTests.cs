@@ -48,13 +48,13 @@ namespace FentaRix.Tests
         [Fact]
         public void CreateLineFromEquationSpansTheXRange()
         {
-            Line line = CurveLibrary.CreateLineFromEquation(2, 1, 0, 3);
-            Assert.Equal(P(0, 1), line.From);
-            Assert.Equal(P(3, 7), line.To);
+            var line = CurveLibrary.CreateLineFromEquation(2, 1, 0, 3).ToNurbsCurve();
+            Assert.Equal(P(0, 1), line.PointAtStart);
+            Assert.Equal(P(3, 7), line.PointAtEnd);
 
-            Line fromInterval = CurveLibrary.CreateLineFromEquation(-1, 2, new Interval(3, -1));
-            Assert.Equal(P(-1, 3), fromInterval.From);
-            Assert.Equal(P(3, -1), fromInterval.To);
+            var fromInterval = CurveLibrary.CreateLineFromEquation(-1, 2, new Interval(3, -1)).ToNurbsCurve();
+            Assert.Equal(P(-1, 3), fromInterval.PointAtStart);
+            Assert.Equal(P(3, -1), fromInterval.PointAtEnd);
         }
 
         [Fact]
@@ -127,12 +127,13 @@ namespace FentaRix.Tests
             Assert.NotEmpty(fit.Arcs);
             Assert.All(fit.Radii, r => Assert.Equal(5, r, 9));
             Assert.All(fit.Centers, c => Assert.True(c.DistanceTo(arc.Center) < 1e-9));
-            Assert.Equal(arc.Length, fit.Arcs.Sum(a => a.Length), 6);
-            Assert.True(fit.Arcs[0].PointAt(fit.Arcs[0].StartAngle).DistanceTo(arc.PointAt(0)) < 1e-9);
-            var last = fit.Arcs[fit.Arcs.Count - 1];
-            Assert.True(last.PointAt(last.EndAngle).DistanceTo(arc.PointAt(arc.EndAngle)) < 1e-6);
-            for (int i = 0; i + 1 < fit.Arcs.Count; i++)
-                Assert.Equal(fit.Arcs[i].EndAngle, fit.Arcs[i + 1].StartAngle, 6);
+            var whole = new ArcCurve(arc);
+            var pieces = fit.Arcs.Select(a => new ArcCurve(a)).ToList();
+            Assert.Equal(whole.GetLength(), pieces.Sum(a => a.GetLength()), 6);
+            Assert.True(pieces[0].PointAtStart.DistanceTo(whole.PointAtStart) < 1e-9);
+            Assert.True(pieces[pieces.Count - 1].PointAtEnd.DistanceTo(whole.PointAtEnd) < 1e-6);
+            for (int i = 0; i + 1 < pieces.Count; i++)
+                Assert.True(pieces[i].PointAtEnd.DistanceTo(pieces[i + 1].PointAtStart) < 1e-6);
         }
 
         [Fact]
@@ -142,13 +143,14 @@ namespace FentaRix.Tests
             var fit = CurveLibrary.FitCurveToArcs(s, 0.01);
 
             Assert.True(fit.Arcs.Count > 2);
-            Assert.Equal(s.GetLength(), fit.Arcs.Sum(a => a.Length), 1);
-            foreach (var arc in fit.Arcs)
+            var pieces = fit.Arcs.Select(a => new ArcCurve(a)).ToList();
+            Assert.Equal(s.GetLength(), pieces.Sum(a => a.GetLength()), 1);
+            foreach (var arc in pieces)
             {
                 for (int i = 0; i <= 4; i++)
-                    Assert.True(Distance(s, arc.PointAt(arc.StartAngle + arc.Angle * i / 4)) <= 0.01);
+                    Assert.True(Distance(s, arc.PointAt(arc.Domain.ParameterAt(i / 4.0))) <= 0.01);
             }
-            Assert.True(Distance(s, fit.Arcs[0].PointAt(fit.Arcs[0].StartAngle)) < 1e-9);
+            Assert.True(Distance(s, pieces[0].PointAtStart) < 1e-9);
             Assert.True(CurveLibrary.IsArcFitWithinTolerance(s.Trim(0, 0.5), new Arc(s.PointAt(0), s.PointAt(0.25), s.PointAt(0.5)), 0.01));
             Assert.False(CurveLibrary.IsArcFitWithinTolerance(s, fit.Arcs[0], 0.01));
         }

@@ -47,7 +47,7 @@ namespace FentaRix.Tests
             Assert.Equal(new[] { "y", "7" }, read.Data.Branches[1].Select(s => s.Value));
             Assert.Equal("{1}", read.Data.Paths[1].ToString());
             Assert.Equal(3 + 3, read.GridLines.Count);
-            Assert.Equal(new Point3d(10, 16, 0), read.GridLines[2].From);
+            Assert.Equal(new Point3d(10, 16, 0), read.GridLines[2].ToNurbsCurve().PointAtStart);
             Assert.Equal(new Point3d(17.5, 17, 0), read.TextPositions.Branches[1][1].Value);
             Assert.Equal("7", read.CellTexts.Branches[1][1].Value);
         }

@@ -107,7 +107,7 @@ namespace FentaRix.Tests
             var plane = new Plane(new Point3d(5, 0, 2), new Vector3d(1, 1, 1));
             var rose = MathLibrary.CreateRoseCurve(4, 3, 60, Math.PI, plane);
             Assert.True(rose.Success);
-            Assert.Equal(plane.PointAt(4, 0), rose.SamplePoints[0], new PointComparer(1e-9));
+            Assert.Equal(plane.Origin + plane.XAxis * 4, rose.SamplePoints[0], new PointComparer(1e-9));
             Assert.All(rose.SamplePoints, p => Assert.True(Math.Abs((p - plane.Origin) * plane.Normal) < 1e-9));
             Assert.True(Gap(rose.RoseCurve, rose.SamplePoints) < 1e-9);
             Assert.True(rose.RoseCurve.TryGetPlane(out Plane fitted, 1e-9));

@@ -282,7 +282,6 @@ namespace FentaRix.Tests
             var flat = SurfaceLibrary.CreateSurfaceUVRectangle(Flat(2, 1).Faces[0]);
             Assert.Equal(2, flat.ULength, 9);
             Assert.Equal(1, flat.VLength, 9);
-            Assert.Equal(2, flat.UVRectangle.Width, 9);
             // A sphere's corners all sit on its poles: the box of the sphere gives the sides.
             var sphere = SurfaceLibrary.CreateSurfaceUVRectangle(SphereFace());
             Assert.Equal(4, sphere.ULength, 6);

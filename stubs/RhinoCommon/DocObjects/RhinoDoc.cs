@@ -32,7 +32,7 @@ namespace Rhino.DocObjects
             Geometry = geometry;
         }
 
-        public Guid Id { get; }
+        internal Guid Id { get; }
 
         public GeometryBase Geometry { get; }
     }

@@ -6,7 +6,7 @@ namespace Rhino.Geometry
 {
     public struct BoundingBox
     {
-        public BoundingBox(Point3d min, Point3d max)
+        internal BoundingBox(Point3d min, Point3d max)
         {
             Min = min;
             Max = max;

@@ -17,7 +17,7 @@ namespace Rhino.Geometry
         internal readonly List<BrepTrim> trims = new List<BrepTrim>();
         internal readonly List<BrepVertex> vertices = new List<BrepVertex>();
 
-        public Brep()
+        internal Brep()
         {
         }
 

@@ -16,7 +16,7 @@ namespace Rhino.Geometry
         {
         }
 
-        public Line Line { get; set; }
+        internal Line Line { get; set; }
 
         public override Interval Domain => new Interval(0, Line.Length);
 
@@ -118,9 +118,7 @@ namespace Rhino.Geometry
             Arc = arc;
         }
 
-        public Arc Arc { get; private set; }
-
-        public bool IsCompleteCircle => Arc.IsCircle;
+        internal Arc Arc { get; private set; }
 
         public override bool IsValid => Arc.IsValid;
 
@@ -203,8 +201,6 @@ namespace Rhino.Geometry
         }
 
         public NurbsCurvePointList Points => new NurbsCurvePointList(this);
-
-        public int Degree => degree;
 
         public override Interval Domain => new Interval(knots[degree - 1], knots[knots.Length - degree]);
 
@@ -502,14 +498,14 @@ namespace Rhino.Geometry
 
     public struct ControlPoint
     {
-        public ControlPoint(Point3d location, double weight)
+        internal ControlPoint(Point3d location, double weight)
         {
             Location = location;
             Weight = weight;
         }
 
         public Point3d Location { get; set; }
-        public double Weight { get; set; }
+        internal double Weight { get; set; }
     }
 
     /// <summary>

@@ -69,7 +69,7 @@ namespace Rhino.Geometry
         }
 
         public string Text { get; set; }
-        public Point3d Point { get; set; }
+        internal Point3d Point { get; set; }
 
         public override GeometryBase Duplicate() => new TextDot(Text, Point);
 
@@ -141,7 +141,7 @@ namespace Rhino.Geometry
     {
         public string PlainText { get; set; }
 
-        public Plane Plane { get; set; } = Plane.WorldXY;
+        internal Plane Plane { get; set; } = Plane.WorldXY;
 
         public override GeometryBase Duplicate()
         {

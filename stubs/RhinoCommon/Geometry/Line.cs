@@ -12,10 +12,10 @@ namespace Rhino.Geometry
             To = to;
         }
 
-        public Point3d From { get; set; }
-        public Point3d To { get; set; }
+        internal Point3d From { get; set; }
+        internal Point3d To { get; set; }
         public double Length => From.DistanceTo(To);
-        public Vector3d Direction => To - From;
+        internal Vector3d Direction => To - From;
 
         /// <summary>
         /// The line parameter (0 at From, 1 at To) nearest a point, clamped to the segment when asked.
@@ -28,7 +28,7 @@ namespace Rhino.Geometry
             return limitToFiniteSegment ? Math.Max(0, Math.Min(1, t)) : t;
         }
 
-        public Point3d PointAt(double t) => From + Direction * t;
+        internal Point3d PointAt(double t) => From + Direction * t;
 
         public Point3d ClosestPoint(Point3d testPoint, bool limitToFiniteSegment)
         {
@@ -83,17 +83,17 @@ namespace Rhino.Geometry
 
         public static Arc Unset => new Arc { Radius = RhinoMath.UnsetValue, Plane = new Plane(Point3d.Unset, Vector3d.ZAxis) };
 
-        public Plane Plane { get; set; }
+        internal Plane Plane { get; set; }
         public double Radius { get; set; }
-        public double StartAngle { get; set; }
-        public double EndAngle { get; set; }
-        public double Angle => EndAngle - StartAngle;
+        internal double StartAngle { get; set; }
+        internal double EndAngle { get; set; }
+        internal double Angle => EndAngle - StartAngle;
         public Point3d Center => Plane.Origin;
         public bool IsValid => RhinoMath.IsValidDouble(Radius) && Radius > 0 && Plane.IsValid && Angle > 0 && Angle <= 2 * Math.PI + 1e-12;
-        public bool IsCircle => Math.Abs(Angle - 2 * Math.PI) < 1e-9;
-        public double Length => Radius * Angle;
+        internal bool IsCircle => Math.Abs(Angle - 2 * Math.PI) < 1e-9;
+        internal double Length => Radius * Angle;
 
-        public Point3d PointAt(double angle)
+        internal Point3d PointAt(double angle)
         {
             return Plane.Origin + Plane.XAxis * (Radius * Math.Cos(angle)) + Plane.YAxis * (Radius * Math.Sin(angle));
         }
@@ -117,8 +117,8 @@ namespace Rhino.Geometry
             Radius = radius;
         }
 
-        public Point3d Center { get; set; }
-        public double Radius { get; set; }
+        internal Point3d Center { get; set; }
+        internal double Radius { get; set; }
 
         public Brep ToBrep()
         {
@@ -135,9 +135,9 @@ namespace Rhino.Geometry
             Height = height;
         }
 
-        public Plane Plane { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
+        internal Plane Plane { get; set; }
+        internal double Width { get; set; }
+        internal double Height { get; set; }
     }
 
     public class Polyline : List<Point3d>

@@ -22,7 +22,7 @@ namespace Rhino.Geometry
         /// <summary>
         /// A plane from an origin and two axis directions; the Y axis is made perpendicular to the X axis.
         /// </summary>
-        public Plane(Point3d origin, Vector3d xDirection, Vector3d yDirection)
+        internal Plane(Point3d origin, Vector3d xDirection, Vector3d yDirection)
         {
             xDirection.Unitize();
             Vector3d z = Vector3d.CrossProduct(xDirection, yDirection);
@@ -41,9 +41,9 @@ namespace Rhino.Geometry
         public Vector3d ZAxis { get; set; }
         public Vector3d Normal => ZAxis;
 
-        public bool IsValid => Origin.IsValid && ZAxis.IsValid && !ZAxis.IsZero;
+        internal bool IsValid => Origin.IsValid && ZAxis.IsValid && !ZAxis.IsZero;
 
-        public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
+        internal Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
 
         public Point3d ClosestPoint(Point3d point)
         {

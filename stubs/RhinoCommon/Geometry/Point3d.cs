@@ -46,11 +46,10 @@ namespace Rhino.Geometry
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Point3d operator *(Point3d p, double s) => new Point3d(p.X * s, p.Y * s, p.Z * s);
-        public static Point3d operator *(double s, Point3d p) => p * s;
         public static Point3d operator /(Point3d p, double s) => new Point3d(p.X / s, p.Y / s, p.Z / s);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
-        public static implicit operator Vector3d(Point3d p) => new Vector3d(p.X, p.Y, p.Z);
+        public static explicit operator Vector3d(Point3d p) => new Vector3d(p.X, p.Y, p.Z);
 
         public override bool Equals(object obj) => obj is Point3d p && p == this;
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
@@ -100,7 +99,7 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public void Transform(Transform xform)
+        internal void Transform(Transform xform)
         {
             double x = xform[0, 0] * X + xform[0, 1] * Y + xform[0, 2] * Z;
             double y = xform[1, 0] * X + xform[1, 1] * Y + xform[1, 2] * Z;

@@ -15,7 +15,7 @@ namespace Rhino.Geometry
             return t;
         }
 
-        public double this[int row, int column]
+        internal double this[int row, int column]
         {
             get => m == null ? (row == column ? 1 : 0) : m[row, column];
             set
