@@ -239,13 +239,32 @@ namespace Rhino.Geometry
             return sum * half;
         }
 
+        private double[] lengthParameters;
+        private Point3d[] lengthPoints;
+        private double[] lengthSums;
+
+        /// <summary>
+        /// The sample parameters and the arc length from the start to each. The sums are kept while the curve's
+        /// points at those parameters stay the same, so that measuring a curve again does not integrate it again.
+        /// </summary>
+        private double[] CumulativeLengths(out double[] t)
+        {
+            t = SampleParameters();
+            var points = PointsAt(t);
+            if (lengthSums == null || !t.SequenceEqual(lengthParameters) || !points.SequenceEqual(lengthPoints))
+            {
+                var sums = new double[t.Length];
+                for (int i = 0; i + 1 < t.Length; i++)
+                    sums[i + 1] = sums[i] + LengthBetween(t[i], t[i + 1]);
+                (lengthParameters, lengthPoints, lengthSums) = (t, points, sums);
+            }
+            return lengthSums;
+        }
+
         public double GetLength()
         {
-            var t = SampleParameters();
-            double length = 0;
-            for (int i = 0; i + 1 < t.Length; i++)
-                length += LengthBetween(t[i], t[i + 1]);
-            return length;
+            var sums = CumulativeLengths(out _);
+            return sums[sums.Length - 1];
         }
 
         /// <summary>
@@ -253,27 +272,21 @@ namespace Rhino.Geometry
         /// </summary>
         private double[] LengthParameters(IList<double> lengths)
         {
-            var t = SampleParameters();
+            var sums = CumulativeLengths(out double[] t);
             var result = new double[lengths.Count];
-            double sum = 0;
-            int k = 0;
-            for (int i = 0; i + 1 < t.Length && k < lengths.Count; i++)
+            int i = 0;
+            for (int k = 0; k < lengths.Count; k++)
             {
-                double piece = LengthBetween(t[i], t[i + 1]);
-                while (k < lengths.Count && (lengths[k] <= sum + piece || i + 2 == t.Length))
-                {
-                    result[k] = SolveLength(t[i], t[i + 1], lengths[k] - sum, piece);
-                    k++;
-                }
-                sum += piece;
+                while (i + 2 < t.Length && lengths[k] > sums[i + 1])
+                    i++;
+                result[k] = SolveLength(t[i], t[i + 1], lengths[k] - sums[i], sums[i + 1] - sums[i]);
             }
-            for (; k < lengths.Count; k++)
-                result[k] = t[t.Length - 1];
             return result;
         }
 
         /// <summary>
-        /// The parameter in [a, b] at a length from a (Newton's method on the quadrature length).
+        /// The parameter in [a, b] at a length from a (Newton's method on the quadrature length; [a, b] is one
+        /// sample interval, which a single Gauss rule measures well).
         /// </summary>
         private double SolveLength(double a, double b, double target, double total)
         {
@@ -284,7 +297,7 @@ namespace Rhino.Geometry
             double t = a + (b - a) * target / total;
             for (int i = 0; i < 10; i++)
             {
-                double error = LengthBetween(a, t) - target;
+                double error = GaussLength(a, t) - target;
                 if (Math.Abs(error) <= 1e-13 * total)
                     break;
                 double speed = Derivative(t, 1e-6 * (b - a)).Length;
