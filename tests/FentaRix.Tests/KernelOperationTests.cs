@@ -88,13 +88,14 @@ namespace FentaRix.Tests
         }
 
         [Fact]
-        public void CreateBlendSurface_RunsFromEdgeToEdgeAndKeepsTangency()
+        public void CreateBlendSurface_RunsFromEdgeToEdgeAndLeavesEachFaceTangentially()
         {
-            var a = Quad(P(0, 0), P(1, 0), P(1, 4), P(0, 4));
-            var b = Quad(P(2, 0, 1), P(3, 0, 1), P(3, 4, 1), P(2, 4, 1));
-            int edgeA = a.Edges.ToList().FindIndex(e => Math.Abs(e.PointAtStart.X - 1) + Math.Abs(e.PointAtEnd.X - 1) < 1e-9);
-            int edgeB = b.Edges.ToList().FindIndex(e => Math.Abs(e.PointAtStart.X - 2) + Math.Abs(e.PointAtEnd.X - 2) < 1e-9);
-            bool reverseB = (a.Edges[edgeA].PointAtStart.Y < 2) != (b.Edges[edgeB].PointAtStart.Y < 2);
+            // Each facing edge is its face's North side, where the away direction was once taken into the face.
+            var a = Quad(P(0, 0), P(4, 0), P(4, 1), P(0, 1));
+            var b = Quad(P(0, 4, 1), P(4, 4, 1), P(4, 3, 1), P(0, 3, 1));
+            int edgeA = a.Edges.ToList().FindIndex(e => Math.Abs(e.PointAtStart.Y - 1) + Math.Abs(e.PointAtEnd.Y - 1) < 1e-9);
+            int edgeB = b.Edges.ToList().FindIndex(e => Math.Abs(e.PointAtStart.Y - 3) + Math.Abs(e.PointAtEnd.Y - 3) < 1e-9);
+            bool reverseB = (a.Edges[edgeA].PointAtStart.X < 2) != (b.Edges[edgeB].PointAtStart.X < 2);
 
             for (int continuity = 0; continuity <= 2; continuity++)
             {
@@ -106,14 +107,18 @@ namespace FentaRix.Tests
                 {
                     var start = face.PointAt(u.ParameterAt(s), v.T0);
                     var end = face.PointAt(u.ParameterAt(s), v.T1);
-                    Assert.Equal(0, start.DistanceTo(P(1, start.Y, 0)), 6);
-                    Assert.Equal(0, end.DistanceTo(P(2, end.Y, 1)), 6);
+                    Assert.Equal(0, start.DistanceTo(P(start.X, 1, 0)), 6);
+                    Assert.Equal(0, end.DistanceTo(P(end.X, 3, 1)), 6);
+                    Assert.Equal(start.X, end.X, 6);
+                    // Just inside its ends the blend lies beyond each edge, not back over the strips.
+                    Assert.InRange(face.PointAt(u.ParameterAt(s), v.ParameterAt(0.05)).Y, 1 + 1e-3, 3);
+                    Assert.InRange(face.PointAt(u.ParameterAt(s), v.ParameterAt(0.95)).Y, 1, 3 - 1e-3);
                     double tiltA = Vector3d.VectorAngle(face.NormalAt(u.ParameterAt(s), v.T0), Vector3d.ZAxis);
                     double tiltB = Vector3d.VectorAngle(face.NormalAt(u.ParameterAt(s), v.T1), Vector3d.ZAxis);
                     tiltA = Math.Min(tiltA, Math.PI - tiltA);
                     tiltB = Math.Min(tiltB, Math.PI - tiltB);
                     if (continuity == 0)
-                        Assert.True(tiltA > 0.5);
+                        Assert.True(tiltA > 0.3);
                     else
                         Assert.True(tiltA < 1e-6 && tiltB < 1e-6);
                 }

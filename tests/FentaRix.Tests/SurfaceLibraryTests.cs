@@ -140,7 +140,8 @@ namespace FentaRix.Tests
         [Fact]
         public void ExplodeBrep_KeepsTangentFacesTogetherAndSplitsAtACorner()
         {
-            var joined = Brep.JoinBreps(new[] { Flat(1, 1), Ruled(P(1, 0), P(2, 0), P(1, 1), P(2, 1)), Ruled(P(2, 0), P(2, 1), P(2, 0, 1), P(2, 1, 1)) }, 0.001);
+            // The middle face is built with its normal down, opposite to its tangent neighbour's: joining orients it.
+            var joined = Brep.JoinBreps(new[] { Flat(1, 1), Ruled(P(1, 1), P(2, 1), P(1, 0), P(2, 0)), Ruled(P(2, 0), P(2, 1), P(2, 0, 1), P(2, 1, 1)) }, 0.001);
             var brep = Assert.Single(joined);
             Assert.Equal(3, brep.Faces.Count);
             Assert.Equal(10, brep.Edges.Count);

@@ -195,7 +195,8 @@ namespace Rhino.Geometry
         }
 
         /// <summary>
-        /// The nearest point on any face (on a trimmed face: inside its loop, else on its edges).
+        /// The nearest point on any face (on a trimmed face: inside its loop, else on its edges). Faces are tried
+        /// nearest control-point box first; a face whose box is farther than the best point so far is skipped.
         /// </summary>
         public Point3d ClosestPoint(Point3d testPoint)
         {
@@ -210,8 +211,10 @@ namespace Rhino.Geometry
                     best = p;
                 }
             }
-            foreach (var f in faces)
+            foreach (var (f, gap) in faces.Select(f => (f, BoxDistance(ControlBox(f), testPoint))).OrderBy(x => x.Item2))
             {
+                if (gap > bestDistance)
+                    break;
                 f.ClosestPoint(testPoint, out double u, out double v);
                 if (f.IsSurface || f.IsPointOnFace(u, v) != PointFaceRelation.Exterior)
                     Consider(f.PointAt(u, v));
@@ -225,18 +228,19 @@ namespace Rhino.Geometry
 
         /// <summary>
         /// For a closed brep: a point within tolerance of it is on it (inside unless strictlyIn); otherwise a ray from
-        /// the point crossing a mesh of the faces an odd number of times means inside.
+        /// the point crossing a mesh of the faces an odd number of times means inside (faces whose control-point box
+        /// the ray misses are not meshed).
         /// </summary>
         public bool IsPointInside(Point3d point, double tolerance, bool strictlyIn)
         {
             if (!IsSolid)
                 return false;
-            if (ClosestPoint(point).DistanceTo(point) <= tolerance)
+            if (faces.Any(f => BoxDistance(ControlBox(f), point) <= tolerance) && ClosestPoint(point).DistanceTo(point) <= tolerance)
                 return !strictlyIn;
             var direction = new Vector3d(0.5773, 0.5871, 0.5679);
             int crossings = 0;
             const int n = 48;
-            foreach (var f in faces)
+            foreach (var f in faces.Where(f => RayHitsBox(point, direction, ControlBox(f))))
             {
                 var grid = f.SampleGrid(n + 1, n + 1);
                 Interval du = f.Domain(0), dv = f.Domain(1);
@@ -254,6 +258,32 @@ namespace Rhino.Geometry
                 }
             }
             return crossings % 2 == 1;
+        }
+
+        /// <summary>
+        /// The box around a face's control points, which holds the whole surface (its weights being positive).
+        /// </summary>
+        private static BoundingBox ControlBox(BrepFace face) => new BoundingBox(face.AsNurbs().controlPoints.Cast<Point3d>());
+
+        private static double BoxDistance(BoundingBox box, Point3d p)
+        {
+            double Gap(double x, double min, double max) => Math.Max(0, Math.Max(min - x, x - max));
+            return new Vector3d(Gap(p.X, box.Min.X, box.Max.X), Gap(p.Y, box.Min.Y, box.Max.Y), Gap(p.Z, box.Min.Z, box.Max.Z)).Length;
+        }
+
+        /// <summary>
+        /// Slab test: does the ray from origin along direction (no zero component) meet the box?
+        /// </summary>
+        private static bool RayHitsBox(Point3d origin, Vector3d direction, BoundingBox box)
+        {
+            double near = 0, far = double.MaxValue;
+            foreach (var (o, d, min, max) in new[] { (origin.X, direction.X, box.Min.X, box.Max.X), (origin.Y, direction.Y, box.Min.Y, box.Max.Y), (origin.Z, direction.Z, box.Min.Z, box.Max.Z) })
+            {
+                double t0 = (min - o) / d, t1 = (max - o) / d;
+                near = Math.Max(near, Math.Min(t0, t1));
+                far = Math.Min(far, Math.Max(t0, t1));
+            }
+            return near <= far;
         }
 
         /// <summary>
@@ -302,7 +332,8 @@ namespace Rhino.Geometry
         }
 
         /// <summary>
-        /// Breps that share a coincident edge (directly or through others) become one brep whose faces share those edges.
+        /// Breps that share a coincident edge (directly or through others) become one brep whose faces share those edges,
+        /// their orientations made compatible across those edges (each joined brep keeps its first face's orientation).
         /// </summary>
         public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance)
         {
@@ -322,9 +353,52 @@ namespace Rhino.Geometry
                     int index = brep.AddFace((Surface)f.surface.Duplicate(), f.trimLoop?.DuplicateCurve(), tolerance);
                     brep.faces[index].orientationIsReversed = f.orientationIsReversed;
                 }
+                brep.OrientFaces();
                 joined.Add(brep);
             }
             return joined.ToArray();
+        }
+
+        /// <summary>
+        /// Flips faces so that across each shared edge the two faces' normals lie on the same side (the faces run along
+        /// the edge in opposite directions): walking out over shared edges from each connected set's first face, a face
+        /// reached is flipped when its normal crossed with the edge tangent points into it as the other face's does.
+        /// </summary>
+        private void OrientFaces()
+        {
+            var reached = new bool[faces.Count];
+            for (int first = 0; first < faces.Count; first++)
+            {
+                if (reached[first])
+                    continue;
+                reached[first] = true;
+                var queue = new Queue<int>(new[] { first });
+                while (queue.Count > 0)
+                {
+                    int f = queue.Dequeue();
+                    foreach (var edge in trims.Where(t => t.FaceIndex == f).Select(t => edges[t.EdgeIndex]))
+                    {
+                        foreach (int g in edge.AdjacentFaces().Where(g => !reached[g]))
+                        {
+                            reached[g] = true;
+                            if (NormalCrossTangentPointsInto(faces[f], edge) == NormalCrossTangentPointsInto(faces[g], edge))
+                                faces[g].orientationIsReversed = !faces[g].orientationIsReversed;
+                            queue.Enqueue(g);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// At the edge's middle: does the face's normal crossed with the edge tangent point into the face?
+        /// </summary>
+        private static bool NormalCrossTangentPointsInto(BrepFace face, BrepEdge edge)
+        {
+            double t = edge.Domain.Mid;
+            Point3d p = edge.PointAt(t);
+            face.ClosestPoint(p, out double u, out double v);
+            return Vector3d.CrossProduct(face.NormalAt(u, v), edge.TangentAt(t)) * AwayFromFace(face, edge, p) < 0;
         }
 
         /// <summary>
@@ -548,14 +622,40 @@ namespace Rhino.Geometry
         public BrepFace this[int index] => brep.faces[index];
 
         /// <summary>
-        /// Reverses the orientation of every face, or only of the faces whose orientation is reversed.
+        /// False: reverses every face's orientation. True: clears the reversed flags while every face's normal stays as
+        /// it is: a reversed face's surface is transposed (reversing the surface's normal), its trims' sides swapped to
+        /// match (South with West, North with East); its edges and trim loop stay.
         /// </summary>
         public void Flip(bool onlyReversedFaces)
         {
             foreach (var f in brep.faces)
-                if (!onlyReversedFaces || f.orientationIsReversed)
+            {
+                if (!onlyReversedFaces)
+                {
                     f.orientationIsReversed = !f.orientationIsReversed;
+                }
+                else if (f.orientationIsReversed)
+                {
+                    f.surface = f.surface.Transpose();
+                    f.orientationIsReversed = false;
+                    for (int k = 0; k < brep.trims.Count; k++)
+                    {
+                        var t = brep.trims[k];
+                        if (t.FaceIndex == f.index)
+                            brep.trims[k] = new BrepTrim(t.FaceIndex, t.EdgeIndex, Transposed(t.IsoStatus));
+                    }
+                }
+            }
         }
+
+        private static IsoStatus Transposed(IsoStatus side) => side switch
+        {
+            IsoStatus.South => IsoStatus.West,
+            IsoStatus.West => IsoStatus.South,
+            IsoStatus.North => IsoStatus.East,
+            IsoStatus.East => IsoStatus.North,
+            _ => side,
+        };
 
         /// <summary>
         /// Shrinks each trimmed face's surface to its loop; an untrimmed face already ends at its edges.

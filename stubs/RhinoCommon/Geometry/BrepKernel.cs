@@ -59,10 +59,10 @@ namespace Rhino.Geometry
 
         /// <summary>
         /// The kept faces, their copies moved the distance toward the inside, and ruled strips joining each
-        /// opening edge to its moved copy, joined into one brep. A copy's control points move along the normal
-        /// plus a bilinear blend of corrections found at the surface's corners, where the copy keeps the distance
-        /// from every kept face and stays on every removed face that meets there (trimmed copies move their loop
-        /// along the normal at the middle of the domain).
+        /// opening edge (naked, or used by a removed face) to its moved copy, joined into one brep. A copy's control
+        /// points move along the normal plus a bilinear blend of corrections found at the surface's corners, where the
+        /// copy keeps the distance from every kept face and stays on every removed face that meets there (trimmed
+        /// copies move their loop along the normal at the middle of the domain).
         /// </summary>
         public static Brep[] CreateShell(Brep brep, IEnumerable<int> facesToRemove, double distance, double tolerance)
         {
@@ -128,7 +128,7 @@ namespace Rhino.Geometry
                 foreach (var trim in brep.trims.Where(t => t.FaceIndex == face.index))
                 {
                     var edge = brep.edges[trim.EdgeIndex];
-                    if (edge.trimIndices.Any(t => brep.trims[t].FaceIndex != face.index && !removed.Contains(brep.trims[t].FaceIndex)))
+                    if (edge.trimIndices.Count > 1 && !edge.trimIndices.Any(t => removed.Contains(brep.trims[t].FaceIndex)))
                         continue;
                     if (trim.IsoStatus != IsoStatus.None)
                     {
@@ -333,26 +333,31 @@ namespace Rhino.Geometry
 
         /// <summary>
         /// The unit direction at an edge point that lies in the face's tangent plane, across the edge and away from the face.
+        /// Which side is away is probed from the edge's middle (a probe from an end can land on the next side of the face).
         /// </summary>
         private static Vector3d AwayFromFace(BrepFace face, BrepEdge edge, Point3d point)
         {
-            edge.ClosestPoint(point, out double t);
-            face.surface.ClosestPoint(point, out double u, out double v);
-            var away = Vector3d.CrossProduct(edge.TangentAt(t), face.surface.NormalAt(u, v));
-            away.Unitize();
+            Vector3d Across(Point3d p)
+            {
+                edge.ClosestPoint(p, out double t);
+                face.surface.ClosestPoint(p, out double u, out double v);
+                var across = Vector3d.CrossProduct(edge.TangentAt(t), face.surface.NormalAt(u, v));
+                across.Unitize();
+                return across;
+            }
+            var middle = edge.PointAt(edge.Domain.Mid);
             double step = 1e-3 * edge.GetLength();
-            var probe = point + away * step;
-            face.surface.ClosestPoint(probe, out u, out v);
-            bool onFace = face.PointAt(u, v).DistanceTo(probe) < step / 2 && face.IsPointOnFace(u, v) == PointFaceRelation.Interior;
-            return onFace ? -away : away;
+            var probe = middle + Across(middle) * step;
+            face.surface.ClosestPoint(probe, out double a, out double b);
+            bool onFace = face.PointAt(a, b).DistanceTo(probe) < step / 2 && face.IsPointOnFace(a, b) == PointFaceRelation.Interior;
+            return onFace ? -Across(point) : Across(point);
         }
     }
 
     public partial class BrepFace
     {
         private Point2d[] loopUV;
-        private Curve loopUVCurve;
-        private Surface loopUVSurface;
+        private (Curve, Surface, Interval, Interval) loopUVKey;
 
         /// <summary>
         /// A surface covering the face region inside the loop of a trim edge, with that edge as its untrimmed
@@ -453,19 +458,19 @@ namespace Rhino.Geometry
         }
 
         /// <summary>
-        /// The trim loop as a polygon in the surface's parameters, kept while loop and surface stay the same objects.
+        /// The trim loop as a polygon in the surface's parameters, kept while loop, surface and domain stay the same.
         /// </summary>
         private Point2d[] LoopUV()
         {
-            if (loopUV == null || loopUVCurve != trimLoop || loopUVSurface != surface)
+            var key = (trimLoop, surface, surface.Domain(0), surface.Domain(1));
+            if (loopUV == null || !key.Equals(loopUVKey))
             {
                 loopUV = LoopPolygon(trimLoop).Select(p =>
                 {
                     surface.ClosestPoint(p, out double u, out double v);
                     return new Point2d(u, v);
                 }).ToArray();
-                loopUVCurve = trimLoop;
-                loopUVSurface = surface;
+                loopUVKey = key;
             }
             return loopUV;
         }
