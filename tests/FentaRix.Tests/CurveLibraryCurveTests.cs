@@ -4,20 +4,13 @@ using System.Linq;
 using FentaRix.Library;
 using Rhino.Geometry;
 using Xunit;
+using static FentaRix.Tests.Shapes;
 
 namespace FentaRix.Tests
 {
     public class CurveLibraryCurveTests
     {
-        private static Point3d P(double x, double y) => new Point3d(x, y, 0);
-
         private static Curve SCurve() => Curve.CreateInterpolatedCurve(new[] { P(0, 0), P(2, 2), P(4, 0), P(6, -2), P(8, 0) }, 3);
-
-        private static double Distance(Curve curve, Point3d point)
-        {
-            curve.ClosestPoint(point, out double t);
-            return curve.PointAt(t).DistanceTo(point);
-        }
 
         [Fact]
         public void ClassifyCurvePutsEachKindInItsOwnList()

@@ -4,13 +4,12 @@ using System.Linq;
 using FentaRix.Library;
 using Rhino.Geometry;
 using Xunit;
+using static FentaRix.Tests.Shapes;
 
 namespace FentaRix.Tests
 {
     public class CurveLibrarySurfaceTests
     {
-        private static Point3d P(double x, double y, double z = 0) => new Point3d(x, y, z);
-
         private static readonly Point3d Center = P(0, 0, 5);
 
         private static BrepFace SphereFace() => new Sphere(Center, 2).ToBrep().Faces[0];
@@ -20,7 +19,7 @@ namespace FentaRix.Tests
         /// </summary>
         private static BrepFace Flat()
         {
-            return Brep.CreateEdgeSurface(new Curve[] { new LineCurve(P(0, 0), P(2, 0)), new LineCurve(P(0, 1), P(2, 1)) }).Faces[0];
+            return Ruled(P(0, 0), P(2, 0), P(0, 1), P(2, 1)).Faces[0];
         }
 
         private static IEnumerable<Point3d> Samples(Curve curve, int count)

@@ -4,13 +4,12 @@ using System.Linq;
 using FentaRix.Library;
 using Rhino.Geometry;
 using Xunit;
+using static FentaRix.Tests.Shapes;
 
 namespace FentaRix.Tests
 {
     public class KernelOperationTests
     {
-        private static Point3d P(double x, double y, double z = 0) => new Point3d(x, y, z);
-
         private static double Area(Brep brep) => AreaMassProperties.Compute(brep).Area;
 
         private static Curve Rectangle(double x0, double y0, double x1, double y1)
@@ -31,8 +30,6 @@ namespace FentaRix.Tests
             var circle = new ArcCurve(new Arc(new Plane(P(5, 5), Vector3d.ZAxis), 2, 2 * Math.PI));
             return Brep.CreatePlanarBreps(circle, 0.001)[0];
         }
-
-        private static Point3d Center(BrepFace face) => face.PointAt(face.Domain(0).Mid, face.Domain(1).Mid);
 
         [Fact]
         public void IdentifyClosedRegions_GivesTheOuterLoopFirstThenItsPartsByArea()
@@ -60,7 +57,7 @@ namespace FentaRix.Tests
             Point3d[] c = { P(0, 0, 0), P(2, 0, 0), P(2, 2, 0), P(0, 2, 0), P(0, 0, 2), P(2, 0, 2), P(2, 2, 2), P(0, 2, 2) };
             var sides = new[] { Quad(c[0], c[3], c[2], c[1]), Quad(c[4], c[5], c[6], c[7]), Quad(c[0], c[1], c[5], c[4]), Quad(c[1], c[2], c[6], c[5]), Quad(c[2], c[3], c[7], c[6]), Quad(c[3], c[0], c[4], c[7]) };
             var box = Brep.JoinBreps(sides, 0.001)[0];
-            int top = box.Faces.Select(Center).ToList().FindIndex(p => Math.Abs(p.Z - 2) < 1e-9);
+            int top = box.Faces.Select(Mid).ToList().FindIndex(p => Math.Abs(p.Z - 2) < 1e-9);
 
             var shell = SurfaceLibrary.CreateBrepShell(box, new List<int> { top }, 0.2, false, 0.001);
             Assert.True(shell.Success, shell.Message);
@@ -68,8 +65,8 @@ namespace FentaRix.Tests
             Assert.True(brep.IsValid);
             Assert.True(brep.IsSolid);
             Assert.Equal(14, brep.Faces.Count);
-            var centers = brep.Faces.Select(Center).ToList();
-            Assert.All(box.Faces.Where((f, i) => i != top).Select(Center), p => Assert.Contains(centers, q => q.DistanceTo(p) < 1e-6));
+            var centers = brep.Faces.Select(Mid).ToList();
+            Assert.All(box.Faces.Where((f, i) => i != top).Select(Mid), p => Assert.Contains(centers, q => q.DistanceTo(p) < 1e-6));
             var corners = (from x in new[] { 0.0, 2 } from y in new[] { 0.0, 2 } from z in new[] { 0.0, 2 } select P(x, y, z))
                 .Concat(from x in new[] { 0.2, 1.8 } from y in new[] { 0.2, 1.8 } from z in new[] { 0.2, 2 } select P(x, y, z));
             Assert.Equal(16, brep.Vertices.Count);

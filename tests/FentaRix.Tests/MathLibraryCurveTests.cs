@@ -4,6 +4,7 @@ using System.Linq;
 using FentaRix.Library;
 using Rhino.Geometry;
 using Xunit;
+using static FentaRix.Tests.Shapes;
 
 namespace FentaRix.Tests
 {
@@ -15,11 +16,7 @@ namespace FentaRix.Tests
         private static double Gap(Curve curve, IEnumerable<Point3d> points)
         {
             int stride = Math.Max(1, points.Count() / 20);
-            return points.Where((p, i) => i % stride == 0).Max(p =>
-            {
-                curve.ClosestPoint(p, out double t);
-                return curve.PointAt(t).DistanceTo(p);
-            });
+            return points.Where((p, i) => i % stride == 0).Max(p => Distance(curve, p));
         }
 
         [Fact]

@@ -4,13 +4,12 @@ using System.Linq;
 using FentaRix.Library;
 using Rhino.Geometry;
 using Xunit;
+using static FentaRix.Tests.Shapes;
 
 namespace FentaRix.Tests
 {
     public class PointLibraryCurveTests
     {
-        private static Point3d P(double x, double y, double z = 0) => new Point3d(x, y, z);
-
         [Fact]
         public void ClosedCurveRelationTellsInsideOutsideAndOn()
         {

@@ -4,19 +4,18 @@ using System.Linq;
 using FentaRix.Library;
 using Rhino.Geometry;
 using Xunit;
+using static FentaRix.Tests.Shapes;
 
 namespace FentaRix.Tests
 {
     public class PointLibrarySurfaceTests
     {
-        private static Point3d P(double x, double y, double z = 0) => new Point3d(x, y, z);
-
         /// <summary>
         /// A flat face at height z over [x0, x1] x [0, 1], its normal up (+Z).
         /// </summary>
         private static Surface Flat(double x0, double x1, double z = 0)
         {
-            return Brep.CreateEdgeSurface(new Curve[] { new LineCurve(P(x0, 0, z), P(x1, 0, z)), new LineCurve(P(x0, 1, z), P(x1, 1, z)) }).Faces[0];
+            return Ruled(P(x0, 0, z), P(x1, 0, z), P(x0, 1, z), P(x1, 1, z)).Faces[0];
         }
 
         [Fact]

@@ -4,22 +4,13 @@ using System.Linq;
 using FentaRix.Library;
 using Rhino.Geometry;
 using Xunit;
+using static FentaRix.Tests.Shapes;
 
 namespace FentaRix.Tests
 {
     public class SurfaceLibraryTests
     {
-        private static Point3d P(double x, double y, double z = 0) => new Point3d(x, y, z);
-
         private static readonly Point3d Center = P(1, 2, 3);
-
-        /// <summary>
-        /// A ruled face from the line a-b to the line c-d (domain [0, 1] x [0, 1]).
-        /// </summary>
-        private static Brep Ruled(Point3d a, Point3d b, Point3d c, Point3d d)
-        {
-            return Brep.CreateEdgeSurface(new Curve[] { new LineCurve(a, b), new LineCurve(c, d) });
-        }
 
         /// <summary>
         /// A flat face over [0, w] x [0, h] at height z, its normal up.
@@ -27,8 +18,6 @@ namespace FentaRix.Tests
         private static Brep Flat(double w, double h, double z = 0) => Ruled(P(0, 0, z), P(w, 0, z), P(0, h, z), P(w, h, z));
 
         private static BrepFace SphereFace(double radius = 2) => new Sphere(Center, radius).ToBrep().Faces[0];
-
-        private static Point3d Mid(Surface s) => s.PointAt(s.Domain(0).Mid, s.Domain(1).Mid);
 
         [Fact]
         public void RemoveBrepDuplicates_FindsTheCopyButNotTheMovedCopy()
