@@ -576,6 +576,12 @@ namespace Rhino.Geometry
 
         public override Point3d PointAt(double t) => curve.PointAt(t);
 
+        internal override double[] SampleParameters() => curve.SampleParameters();
+
+        internal override Polyline PolylinePoints() => curve.PolylinePoints();
+
+        internal override Curve TrimCore(double t0, double t1) => curve.TrimCore(t0, t1);
+
         public override GeometryBase Duplicate() => curve.Duplicate();
 
         public override bool Transform(Transform xform) => curve.Transform(xform);
