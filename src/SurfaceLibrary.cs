@@ -115,8 +115,8 @@ namespace FentaRix.Library
 
                 // 创建混接曲面
                 Brep[] blendResults = Brep.CreateBlendSurface(
-                    surfaceA.Faces[0], edgeA, edgeA.Domain, reverseA, contA,
-                    surfaceB.Faces[0], edgeB, edgeB.Domain, reverseB, contB
+                    surfaceA.Faces[edgeA.AdjacentFaces()[0]], edgeA, edgeA.Domain, reverseA, contA,
+                    surfaceB.Faces[edgeB.AdjacentFaces()[0]], edgeB, edgeB.Domain, reverseB, contB
                 );
 
                 if (blendResults != null && blendResults.Length > 0)
@@ -1947,20 +1947,25 @@ namespace FentaRix.Library
                         continue;
                     }
 
-                    // 获取面和边
+                    // 获取边所在的面
                     if (resultBrep.Faces.Count > 0)
                     {
-                        var face = resultBrep.Faces[0];
+                        int faceIndex = resultBrep.Edges[edgeIdx].AdjacentFaces()[0];
+                        var face = resultBrep.Faces[faceIndex];
                         var surface = face.DuplicateSurface();
 
-                        // 按边索引确定延伸方向
+                        // 按边在该面上的位置确定延伸方向
                         IsoStatus direction = GetDirectionForEdge(resultBrep, edgeIdx);
                         
                         Surface extendedSurface = surface.Extend(direction, distance, smooth);
                         
                         if (extendedSurface != null && extendedSurface.IsValid)
                         {
-                            resultBrep = extendedSurface.ToBrep();
+                            // 只替换被延伸的面，其余的面按原顺序保留
+                            var extendedBrep = new Brep();
+                            for (int f = 0; f < resultBrep.Faces.Count; f++)
+                                extendedBrep.Append(f == faceIndex ? extendedSurface.ToBrep() : resultBrep.Faces[f].DuplicateFace(false));
+                            resultBrep = extendedBrep;
                             extendedCount++;
                         }
                         else
@@ -1987,24 +1992,12 @@ namespace FentaRix.Library
         }
 
         /// <summary>
-        /// 根据边索引确定延伸方向
+        /// 根据边所在面的修剪线确定延伸方向
         /// </summary>
         private static IsoStatus GetDirectionForEdge(Brep brep, int edgeIndex)
         {
-            // 简化实现：将边索引映射到IsoStatus
-            switch (edgeIndex % 4)
-            {
-                case 0:
-                    return IsoStatus.South;
-                case 1:
-                    return IsoStatus.East;
-                case 2:
-                    return IsoStatus.North;
-                case 3:
-                    return IsoStatus.West;
-                default:
-                    return IsoStatus.South;
-            }
+            // 边在其第一个相邻面上的修剪线所沿的定义域边界（自由修剪线为None，不能延伸）
+            return brep.Trims[brep.Edges[edgeIndex].TrimIndices()[0]].IsoStatus;
         }
 
         #endregion
@@ -2651,8 +2644,8 @@ namespace FentaRix.Library
 
             try
             {
-                // 取第一个面和第一条修剪边进行重拟合
-                var face = brep.Faces[0];
+                // 取第一条修剪边及其所在的面进行重拟合
+                BrepFace face = null;
 
                 // 找第一个有剪切线的边
                 BrepEdge trimEdge = null;
@@ -2660,11 +2653,13 @@ namespace FentaRix.Library
                 {
                     // 检查该边是否参与修剪（非等参修剪线）
                     bool isTrimEdge = false;
-                    foreach (int tIdx in edge.TrimIndices())
+                    int[] trimIndices = edge.TrimIndices();
+                    for (int k = 0; k < trimIndices.Length; k++)
                     {
-                        if (brep.Trims[tIdx].IsoStatus == IsoStatus.None)
+                        if (brep.Trims[trimIndices[k]].IsoStatus == IsoStatus.None)
                         {
                             isTrimEdge = true;
+                            face = brep.Faces[edge.AdjacentFaces()[k]];
                             break;
                         }
                     }

@@ -1125,8 +1125,8 @@ namespace FentaRix.Library
                         continue;
                     }
 
-                    // Path 2: Polylines are split into their segments
-                    if (curve.TryGetPolyline(out var polyline) && polyline?.Count >= 2)
+                    // Path 2: Polylines, and other curves tessellated to a polyline, are split into their segments
+                    if (ConvertCurveToPolyline(curve, tolerance) is Polyline polyline && polyline.Count >= 2)
                     {
                         for (int j = 0; j < polyline.Count - 1; j++)
                         {
@@ -1139,7 +1139,7 @@ namespace FentaRix.Library
                         continue;
                     }
 
-                    // Fallback 3: Include curve as is (handles NurbsCurves and edge cases)
+                    // Fallback 3: Include curve as is (edge cases that give no polyline)
                     if (curve.GetLength() > minSegmentLength)
                     {
                         result.Add(curve);

@@ -159,10 +159,14 @@ namespace FentaRix.Tests
                 new LineCurve(P(9, 9), P(9, 9.001)),
                 s
             }, 0.001);
-            Assert.Equal(4, flat.Count);
             Assert.Equal(new[] { 4.0, 1, 2 }, flat.Take(3).Select(c => Math.Round(c.GetLength(), 9)));
-            Assert.All(flat.Take(3), c => Assert.IsType<LineCurve>(c));
-            Assert.Same(s, flat[3]);
+            Assert.All(flat, c => Assert.IsType<LineCurve>(c));
+            // The freeform curve becomes chords running along it from end to end.
+            var chords = flat.Skip(3).ToList();
+            Assert.True(chords.Count > 10);
+            Assert.Equal(s.PointAtStart, chords[0].PointAtStart);
+            Assert.Equal(s.PointAtEnd, chords[chords.Count - 1].PointAtEnd);
+            Assert.All(chords, c => Assert.InRange(Distance(s, c.PointAt(c.Domain.Mid)), 0, 0.001));
 
             var pieces = CurveLibrary.SplitCurvesByIntersections(new List<Curve>
             {

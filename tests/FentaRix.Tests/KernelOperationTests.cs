@@ -46,6 +46,15 @@ namespace FentaRix.Tests
             Assert.Equal(16, Area(overlap.MaxSurface), 6);
             Assert.Equal(new[] { 8.0, 7.0, 1.0 }, overlap.OtherSurfaces.Select(b => Math.Round(Area(b), 6)));
 
+            // Arcs meeting a chord at three-edge nodes: the disc and its two parts, flattened within the tolerance.
+            var circle = new ArcCurve(new Arc(new Plane(P(0, 0), Vector3d.ZAxis), 2, 2 * Math.PI));
+            var chord = CurveLibrary.IdentifyClosedRegions(new List<Curve> { circle, new LineCurve(P(-3, 1), P(3, 1)) }, 0.001);
+            double segment = 4 * Math.PI / 3 - Math.Sqrt(3);
+            Assert.Equal(4 * Math.PI, Area(chord.MaxSurface), 0.01);
+            Assert.Equal(2, chord.OtherCount);
+            Assert.Equal(4 * Math.PI - segment, Area(chord.OtherSurfaces[0]), 0.01);
+            Assert.Equal(segment, Area(chord.OtherSurfaces[1]), 0.01);
+
             var open = CurveLibrary.IdentifyClosedRegions(new List<Curve> { new LineCurve(P(0, 0), P(2, 2)), new LineCurve(P(0, 2), P(2, 0)), new LineCurve(P(5, 0), P(5, 3)) }, 0.001);
             Assert.Null(open.MaxSurface);
             Assert.Equal(0, open.OtherCount);
@@ -121,6 +130,15 @@ namespace FentaRix.Tests
                 }
             }
 
+            // An edge of the second face (a wall on a floor) blends tangent to that wall, not to the floor.
+            var wall = Brep.JoinBreps(new[] { Ruled(P(0, 0), P(0, 1), P(1, 0), P(1, 1)), Ruled(P(1, 0), P(1, 1), P(1, 0, 1), P(1, 1, 1)) }, 0.001)[0];
+            int top = wall.Edges.ToList().FindIndex(e => e.PointAt(e.Domain.Mid).DistanceTo(P(1, 0.5, 1)) < 1e-9);
+            var ledge = Ruled(P(2, 0, 2), P(2, 1, 2), P(3, 0, 2), P(3, 1, 2));
+            int lip = ledge.Edges.ToList().FindIndex(e => e.PointAt(e.Domain.Mid).DistanceTo(P(2, 0.5, 2)) < 1e-9);
+            var up = Assert.Single(SurfaceLibrary.CreateBlendSurface(wall, ledge, top, lip, false, false, 1, 1).BlendSurfaces).Faces[0];
+            Assert.True(Vector3d.VectorAngle(up.NormalAt(up.Domain(0).Mid, up.Domain(1).T0), Vector3d.ZAxis) > Math.PI / 2 - 1e-6);
+            Assert.True(up.PointAt(up.Domain(0).Mid, up.Domain(1).ParameterAt(0.05)).X > 1);
+
             Assert.Equal("边缘A索引 9 超出范围 (0-3)", SurfaceLibrary.CreateBlendSurface(a, b, 9, edgeB, false, false, 1, 1).Message);
             Assert.Equal("连续性值必须在0-2之间", SurfaceLibrary.CreateBlendSurface(a, b, edgeA, edgeB, false, false, 1, 3).Message);
         }
@@ -164,6 +182,16 @@ namespace FentaRix.Tests
                 Assert.Equal(2, face.PointAt(u.ParameterAt(s), v.T0).DistanceTo(P(5, 5)), 2);
                 Assert.Equal(0, face.PointAt(u.ParameterAt(s), v.T1).DistanceTo(P(5, 5)), 2);
             }
+
+            // The trim edge is on the second face of a joined pair: that face is refitted.
+            var half = new PolyCurve();
+            half.Append(new LineCurve(P(1, 0), P(1, 1)));
+            half.Append(new Arc(P(1, 1), P(1.5, 0.5), P(1, 0)));
+            var pair = Brep.JoinBreps(new[] { Quad(P(0, 0), P(1, 0), P(1, 1), P(0, 1)), Brep.CreatePlanarBreps(half, 0.001)[0] }, 0.001)[0];
+            var second = SurfaceLibrary.RefitTrimSurface(pair, null, false, 0.01);
+            Assert.True(second.Success, second.Message);
+            var box = second.RefittedBreps[0].GetBoundingBox(true);
+            Assert.True(box.Min.DistanceTo(P(1, 0)) < 1e-3 && box.Max.DistanceTo(P(1.5, 1)) < 1e-3);
 
             var untrimmed = SurfaceLibrary.RefitTrimSurface(Quad(P(0, 0), P(1, 0), P(1, 1), P(0, 1)), null, false, 0.01);
             Assert.False(untrimmed.Success);

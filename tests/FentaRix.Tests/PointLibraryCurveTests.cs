@@ -62,6 +62,16 @@ namespace FentaRix.Tests
         }
 
         [Fact]
+        public void FitCurveToPointsByPcaAveragesTheTrailingPointsToo()
+        {
+            // Ten points in four groups (2, 3, 2, 3): the curve runs from the first group's mean to the last's.
+            var points = Enumerable.Range(0, 10).Select(i => P(i, 0)).ToList();
+            Curve curve = PointLibrary.FitCurveToPoints(points, 4, PointLibrary.FitAlgorithm.PCA);
+            Assert.True(curve.PointAtStart.DistanceTo(P(0.5, 0)) < 1e-9);
+            Assert.True(curve.PointAtEnd.DistanceTo(P(8, 0)) < 1e-9);
+        }
+
+        [Fact]
         public void PointHelpersSortAndMeasurePointSets()
         {
             var points = new List<Point3d> { P(2, 0), P(0, 0), P(3, 0), P(1, 0), P(5, 0.5) };

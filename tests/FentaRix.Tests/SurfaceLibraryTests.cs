@@ -159,6 +159,22 @@ namespace FentaRix.Tests
             var north = SurfaceLibrary.ExtendSurface(curved, new List<int> { 2 }, new List<double> { 1 }, new List<bool>());
             Assert.Equal(5, north.ExtendedBrep.GetBoundingBox(true).Max.Z, 6);
 
+            // The second face of two (its u along y) is extended across its own side; the first face stays.
+            var pair = Brep.JoinBreps(new[] { Flat(1, 1), Ruled(P(2, 0), P(2, 1), P(1, 0), P(1, 1)) }, 0.001)[0];
+            int side = pair.Edges.ToList().FindIndex(e => e.PointAt(e.Domain.Mid).DistanceTo(P(1.5, 0)) < 1e-9);
+            var second = SurfaceLibrary.ExtendSurface(pair, new List<int> { side }, new List<double> { 0.5 }, new List<bool> { false });
+            Assert.Equal(1, second.ExtendedCount);
+            var faces = second.ExtendedBrep.Faces.Select(f => f.GetBoundingBox(true)).ToList();
+            Assert.Equal(2, faces.Count);
+            Assert.True(faces[0].Min.DistanceTo(P(0, 0)) < 1e-6 && faces[0].Max.DistanceTo(P(1, 1)) < 1e-6);
+            Assert.True(faces[1].Min.DistanceTo(P(1, -0.5)) < 1e-6 && faces[1].Max.DistanceTo(P(2, 1)) < 1e-6);
+
+            // A trimmed edge runs along no side of its surface: it is not extended and the trim stays.
+            var disc = Brep.CreatePlanarBreps(new ArcCurve(new Arc(Plane.WorldXY, 1, 2 * Math.PI)), 0.001)[0];
+            var trimmed = SurfaceLibrary.ExtendSurface(disc, new List<int> { 0 }, new List<double> { 0.5 }, new List<bool>());
+            Assert.Equal(new[] { "Failed to extend edge 0" }, trimmed.Warnings);
+            Assert.False(trimmed.ExtendedBrep.Faces[0].IsSurface);
+
             var bad = SurfaceLibrary.ExtendSurface(Flat(2, 1), new List<int> { 7, 0 }, new List<double> { 1, -1 }, new List<bool> { true });
             Assert.Equal(2, bad.FailCount);
             Assert.Equal(new[] { "Edge index 7 out of range (0-3)", "Distance must be positive for edge 0" }, bad.Warnings);

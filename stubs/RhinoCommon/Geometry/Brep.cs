@@ -17,7 +17,7 @@ namespace Rhino.Geometry
         internal readonly List<BrepTrim> trims = new List<BrepTrim>();
         internal readonly List<BrepVertex> vertices = new List<BrepVertex>();
 
-        internal Brep()
+        public Brep()
         {
         }
 
@@ -348,15 +348,27 @@ namespace Rhino.Geometry
             foreach (var members in Enumerable.Range(0, input.Count).GroupBy(Root))
             {
                 var brep = new Brep();
-                foreach (var f in members.SelectMany(i => input[i].faces))
-                {
-                    int index = brep.AddFace((Surface)f.surface.Duplicate(), f.trimLoop?.DuplicateCurve(), tolerance);
-                    brep.faces[index].orientationIsReversed = f.orientationIsReversed;
-                }
+                foreach (int i in members)
+                    brep.AppendFaces(input[i], tolerance);
                 brep.OrientFaces();
                 joined.Add(brep);
             }
             return joined.ToArray();
+        }
+
+        /// <summary>
+        /// Adds copies of another brep's faces, each with its orientation; as everywhere in this stand-in, an edge
+        /// that coincides with one of this brep's edges is shared with it.
+        /// </summary>
+        public void Append(Brep other) => AppendFaces(other, 1e-6);
+
+        private void AppendFaces(Brep other, double tolerance)
+        {
+            foreach (var f in other.faces)
+            {
+                int index = AddFace((Surface)f.surface.Duplicate(), f.trimLoop?.DuplicateCurve(), tolerance);
+                faces[index].orientationIsReversed = f.orientationIsReversed;
+            }
         }
 
         /// <summary>

@@ -513,12 +513,11 @@ namespace FentaRix.Library
 
             // 生成控制点（按分段求平均）
             List<Point3d> controlPts = new List<Point3d>(controlPointCount);
-            int segmentSize = Math.Max(1, n / controlPointCount);
 
             for (int i = 0; i < controlPointCount; i++)
             {
-                int startIdx = i * segmentSize;
-                int endIdx = Math.Min((i + 1) * segmentSize, n);
+                int startIdx = i * n / controlPointCount;
+                int endIdx = Math.Min((i + 1) * n / controlPointCount, n);
 
                 if (startIdx >= n)
                     break;
