@@ -1772,12 +1772,15 @@ namespace FentaRix.Library
                 return xCompare != 0 ? xCompare : a.Y.CompareTo(b.Y);
             });
 
-            // Pruning duplicate points
+            // Pruning duplicate points: any kept point within the tolerance, not only the previous one
             var unique = new List<Point2d>(n);
             for (int i = 0; i < n; i++)
             {
-                if (unique.Count == 0 || Math.Abs(sortedPoints[i].X - unique[unique.Count - 1].X) > DeduplicationTolerance ||
-                    Math.Abs(sortedPoints[i].Y - unique[unique.Count - 1].Y) > DeduplicationTolerance)
+                int k = unique.Count - 1;
+                while (k >= 0 && sortedPoints[i].X - unique[k].X <= DeduplicationTolerance &&
+                    Math.Abs(sortedPoints[i].Y - unique[k].Y) > DeduplicationTolerance)
+                    k--;
+                if (k < 0 || sortedPoints[i].X - unique[k].X > DeduplicationTolerance)
                 {
                     unique.Add(sortedPoints[i]);
                 }

@@ -204,6 +204,10 @@ namespace FentaRix.Tests
             var sides = Enumerable.Range(0, 4).Select(i => square[i].DistanceTo(square[i + 1])).ToList();
             Assert.All(sides, side => Assert.InRange(side, 6 - 0.03, 6 + 1e-9));
             Assert.Equal(0, (square[1] - square[0]) * (square[2] - square[1]), 9);
+
+            // Two turns of a helix pass over the same points seen from above: still the square of its circle.
+            var helix = CurveLibrary.CalculateMinimumBoundingRectangle(MathLibrary.CreateHelixAlongZ(P(0, 0), 2, 3, 2).HelixCurve, 0.01);
+            Assert.All(Enumerable.Range(0, 4), i => Assert.InRange(helix[i].DistanceTo(helix[i + 1]), 4 - 0.02, 4 + 0.01));
         }
     }
 }
