@@ -161,13 +161,13 @@ namespace FentaRix.Library
                 return true; // All points are essentially the same
 
             // Create line from points[0] through the most distant point
-            Line tempLine = new Line(points[0], points[extremeIndex]);
+            Line referenceLine = new Line(points[0], points[extremeIndex]);
 
             // Check if all other points are within tolerance of this line
             for (int i = 1; i < points.Count; i++)
             {
                 if (i == extremeIndex) continue;
-                if (tempLine.DistanceTo(points[i], true) > tolerance)
+                if (referenceLine.DistanceTo(points[i], true) > tolerance)
                     return false; // Found a point that's off the line
             }
 
@@ -239,9 +239,9 @@ namespace FentaRix.Library
 
             // Check if midpoint lies on the line between start and end
             Point3d middle = curve.PointAt(curve.Domain.Mid);
-            Line strippedLine = new Line(start, end);
+            Line chordLine = new Line(start, end);
 
-            if (strippedLine.DistanceTo(middle, true) > tolerance)
+            if (chordLine.DistanceTo(middle, true) > tolerance)
                 return false;
 
             return true;
@@ -678,8 +678,8 @@ namespace FentaRix.Library
 
             // Check if either direct or reverse angle is within tolerance (handles parallel and anti-parallel)
             double minAngle = Math.Min(angleDirect, angleReverse);
-            double angleToleranceDegreesCheck = minAngle * 180.0 / Math.PI; // Convert to degrees
-            return angleToleranceDegreesCheck <= angleToleranceDegrees + AngleComparisonTolerance;
+            double minAngleDegrees = minAngle * 180.0 / Math.PI; // Convert to degrees
+            return minAngleDegrees <= angleToleranceDegrees + AngleComparisonTolerance;
         }
 
         /// <summary>
@@ -775,8 +775,8 @@ namespace FentaRix.Library
         /// This algorithm progressively approximates the curve by:
         /// 1. Starting with maximum segment length ~5% of curve length (adaptive)
         /// 2. Attempting to fit arc to current solution curve segment
-        /// 3. If error exceeds tolerance, halving maxl and retrying
-        /// 4. If successful, extending solution curve by length maxl
+        /// 3. If error exceeds tolerance, halving the segment length and retrying
+        /// 4. If successful, extending solution curve by that segment length
         /// 5. Repeating until the whole curve is covered
         /// </summary>
         public static ArcFitResult FitCurveToArcs(Curve curve, double tolerance)
@@ -792,30 +792,30 @@ namespace FentaRix.Library
             double totalLen = curve.GetLength();
             if (totalLen <= LengthEpsilon) return result;
 
-            double minLengthLast = 0.0;
-            double maxlProfileBase = totalLen * 0.05;
-            double minl = Math.Max(totalLen * 0.002, tolerance);
+            double coveredLength = 0.0;
+            double startSegmentLength = totalLen * 0.05;
+            double minSegmentLength = Math.Max(totalLen * 0.002, tolerance);
             int iter = 0;
 
-            while (minLengthLast < totalLen - LengthEpsilon && iter++ < 10000)
+            while (coveredLength < totalLen - LengthEpsilon && iter++ < 10000)
             {
-                if (!curve.LengthParameter(minLengthLast, out double tMin))
+                if (!curve.LengthParameter(coveredLength, out double tSegmentStart))
                     break;
 
-                double maxl = maxlProfileBase;
+                double segmentLength = startSegmentLength;
                 Arc bestArc = Arc.Unset;
                 double bestSegmentLen = 0;
 
-                while (maxl >= minl)
+                while (segmentLength >= minSegmentLength)
                 {
-                    double maxLengthNew = Math.Min(minLengthLast + maxl, totalLen);
-                    if (!curve.LengthParameter(maxLengthNew, out double tMaxNew))
+                    double segmentEndLength = Math.Min(coveredLength + segmentLength, totalLen);
+                    if (!curve.LengthParameter(segmentEndLength, out double tSegmentEnd))
                         break;
 
-                    Curve candidate = curve.Trim(tMin, tMaxNew);
+                    Curve candidate = curve.Trim(tSegmentStart, tSegmentEnd);
                     if (candidate == null)
                     {
-                        maxl *= 0.5;
+                        segmentLength *= 0.5;
                         continue;
                     }
 
@@ -823,15 +823,15 @@ namespace FentaRix.Library
                     {
                         if (candidate.GetLength() < LengthEpsilon)
                         {
-                            maxl *= 0.5;
+                            segmentLength *= 0.5;
                             continue;
                         }
 
                         // 1. Try exact recognition
-                        if (candidate.TryGetArc(out Arc naArc))
+                        if (candidate.TryGetArc(out Arc exactArc))
                         {
-                            bestArc = naArc;
-                            bestSegmentLen = maxLengthNew - minLengthLast;
+                            bestArc = exactArc;
+                            bestSegmentLen = segmentEndLength - coveredLength;
                             break;
                         }
 
@@ -849,13 +849,13 @@ namespace FentaRix.Library
                         catch
                         {
                             // Collinear or numerical issues
-                            maxl *= 0.5;
+                            segmentLength *= 0.5;
                             continue;
                         }
 
                         if (!threePointArc.IsValid)
                         {
-                            maxl *= 0.5;
+                            segmentLength *= 0.5;
                             continue;
                         }
 
@@ -863,7 +863,7 @@ namespace FentaRix.Library
                         if (IsArcFitWithinTolerance(candidate, threePointArc, tolerance, MinSamplePoints))
                         {
                             bestArc = threePointArc;
-                            bestSegmentLen = maxLengthNew - minLengthLast;
+                            bestSegmentLen = segmentEndLength - coveredLength;
                             break;
                         }
                     }
@@ -872,13 +872,13 @@ namespace FentaRix.Library
                         candidate?.Dispose();
                     }
 
-                    maxl *= 0.5; // Shrink step
+                    segmentLength *= 0.5; // Shrink step
                 }
 
                 if (!bestArc.IsValid)
                 {
                     // Extreme fallback. Advance by minimum step to prevent infinite loops
-                    minLengthLast += Math.Max(minl, tolerance);
+                    coveredLength += Math.Max(minSegmentLength, tolerance);
                 }
                 else
                 {
@@ -886,10 +886,10 @@ namespace FentaRix.Library
                     result.Radii.Add(bestArc.Radius);
                     result.Centers.Add(bestArc.Center);
 
-                    minLengthLast = Math.Min(totalLen, minLengthLast + bestSegmentLen);
+                    coveredLength = Math.Min(totalLen, coveredLength + bestSegmentLen);
 
-                    // Expand maxl for next step after successful fit
-                    maxlProfileBase = Math.Max(maxlProfileBase, maxl * 1.2);
+                    // Expand the start segment length for next step after successful fit
+                    startSegmentLength = Math.Max(startSegmentLength, segmentLength * 1.2);
                 }
             }
 
@@ -1281,7 +1281,7 @@ namespace FentaRix.Library
             // Split curves at intersection parameters
             List<Curve> outputList = new List<Curve>();
             // Minimum length for kept segments
-            double dedupTolerance = tolerance * MinSegmentLengthMultiplier;
+            double minSegmentLength = tolerance * MinSegmentLengthMultiplier;
 
             for (int i = 0; i < n; i++)
             {
@@ -1297,7 +1297,7 @@ namespace FentaRix.Library
                     foreach (Curve seg in segments)
                     {
                         // Skip invalid or degenerate segments
-                        if (seg != null && seg.IsValid && seg.GetLength() > dedupTolerance)
+                        if (seg != null && seg.IsValid && seg.GetLength() > minSegmentLength)
                         {
                             outputList.Add(seg);
                         }
@@ -1306,7 +1306,7 @@ namespace FentaRix.Library
                 else
                 {
                     // If splitting fails, treat unsplit curve as single segment
-                    if (curve.GetLength() > dedupTolerance)
+                    if (curve.GetLength() > minSegmentLength)
                     {
                         outputList.Add(curve);
                     }
@@ -1389,7 +1389,7 @@ namespace FentaRix.Library
                 int nEnd = NodeIndexFor(end);
 
                 // Forward direction edge
-                var feForward = new HalfEdge
+                var forwardEdge = new HalfEdge
                 {
                     FromNode = nStart,
                     ToNode = nEnd,
@@ -1398,10 +1398,10 @@ namespace FentaRix.Library
                     AngleAtFrom = PolarAngle(plane, start, end)
                 };
                 int idxF = allHalfEdges.Count;
-                allHalfEdges.Add(feForward);
+                allHalfEdges.Add(forwardEdge);
 
                 // Reverse direction edge
-                var feReverse = new HalfEdge
+                var reverseEdge = new HalfEdge
                 {
                     FromNode = nEnd,
                     ToNode = nStart,
@@ -1410,7 +1410,7 @@ namespace FentaRix.Library
                     AngleAtFrom = PolarAngle(plane, end, start)
                 };
                 int idxR = allHalfEdges.Count;
-                allHalfEdges.Add(feReverse);
+                allHalfEdges.Add(reverseEdge);
 
                 // Each edge knows its anti-edge
                 allHalfEdges[idxF].ReverseEdgeIndex = idxR;
@@ -1858,15 +1858,15 @@ namespace FentaRix.Library
                 if (edgeLen < VectorZeroTolerance)
                     continue;
 
-                Vector2d u_axis = new Vector2d(edgeVec.X / edgeLen, edgeVec.Y / edgeLen);
-                Vector2d v_axis = new Vector2d(-u_axis.Y, u_axis.X); // Orthogonal normal perpendicular
+                Vector2d uAxis = new Vector2d(edgeVec.X / edgeLen, edgeVec.Y / edgeLen);
+                Vector2d vAxis = new Vector2d(-uAxis.Y, uAxis.X); // Orthogonal normal perpendicular
 
                 // Advancing calipers to the current orientation
                 while (true)
                 {
                     int nextMaxX = (ptrToMaxX + 1) % n;
-                    double currProj = DotProduct2D(hull[ptrToMaxX], u_axis, edgePt1);
-                    double nextProj = DotProduct2D(hull[nextMaxX], u_axis, edgePt1);
+                    double currProj = DotProduct2D(hull[ptrToMaxX], uAxis, edgePt1);
+                    double nextProj = DotProduct2D(hull[nextMaxX], uAxis, edgePt1);
 
                     if (nextProj > currProj + VectorZeroTolerance)
                         ptrToMaxX = nextMaxX;
@@ -1877,8 +1877,8 @@ namespace FentaRix.Library
                 while (true)
                 {
                     int nextMaxY = (ptrToMaxY + 1) % n;
-                    double currProj = DotProduct2D(hull[ptrToMaxY], v_axis, edgePt1);
-                    double nextProj = DotProduct2D(hull[nextMaxY], v_axis, edgePt1);
+                    double currProj = DotProduct2D(hull[ptrToMaxY], vAxis, edgePt1);
+                    double nextProj = DotProduct2D(hull[nextMaxY], vAxis, edgePt1);
 
                     if (nextProj > currProj + VectorZeroTolerance)
                         ptrToMaxY = nextMaxY;
@@ -1889,8 +1889,8 @@ namespace FentaRix.Library
                 while (true)
                 {
                     int nextMinX = (ptrToMinX + 1) % n;
-                    double currProj = DotProduct2D(hull[ptrToMinX], u_axis, edgePt1);
-                    double nextProj = DotProduct2D(hull[nextMinX], u_axis, edgePt1);
+                    double currProj = DotProduct2D(hull[ptrToMinX], uAxis, edgePt1);
+                    double nextProj = DotProduct2D(hull[nextMinX], uAxis, edgePt1);
 
                     if (nextProj < currProj - VectorZeroTolerance)
                         ptrToMinX = nextMinX;
@@ -1899,10 +1899,10 @@ namespace FentaRix.Library
                 }
 
                 // Computing projection extents
-                double minProjU = DotProduct2D(hull[ptrToMinX], u_axis, edgePt1);
-                double maxProjU = DotProduct2D(hull[ptrToMaxX], u_axis, edgePt1);
-                double minProjV = DotProduct2D(edgePt1, v_axis, edgePt1); // Relative 0
-                double maxProjV = DotProduct2D(hull[ptrToMaxY], v_axis, edgePt1);
+                double minProjU = DotProduct2D(hull[ptrToMinX], uAxis, edgePt1);
+                double maxProjU = DotProduct2D(hull[ptrToMaxX], uAxis, edgePt1);
+                double minProjV = DotProduct2D(edgePt1, vAxis, edgePt1); // Relative 0
+                double maxProjV = DotProduct2D(hull[ptrToMaxY], vAxis, edgePt1);
 
                 double width = maxProjU - minProjU;
                 double height = maxProjV - minProjV;
@@ -1912,14 +1912,14 @@ namespace FentaRix.Library
                 {
                     minArea = area;
                     bestRect = new Point2d[4];
-                    bestRect[0] = new Point2d(edgePt1.X + minProjU * u_axis.X + minProjV * v_axis.X,
-                                              edgePt1.Y + minProjU * u_axis.Y + minProjV * v_axis.Y);
-                    bestRect[1] = new Point2d(edgePt1.X + maxProjU * u_axis.X + minProjV * v_axis.X,
-                                              edgePt1.Y + maxProjU * u_axis.Y + minProjV * v_axis.Y);
-                    bestRect[2] = new Point2d(edgePt1.X + maxProjU * u_axis.X + maxProjV * v_axis.X,
-                                              edgePt1.Y + maxProjU * u_axis.Y + maxProjV * v_axis.Y);
-                    bestRect[3] = new Point2d(edgePt1.X + minProjU * u_axis.X + maxProjV * v_axis.X,
-                                              edgePt1.Y + minProjU * u_axis.Y + maxProjV * v_axis.Y);
+                    bestRect[0] = new Point2d(edgePt1.X + minProjU * uAxis.X + minProjV * vAxis.X,
+                                              edgePt1.Y + minProjU * uAxis.Y + minProjV * vAxis.Y);
+                    bestRect[1] = new Point2d(edgePt1.X + maxProjU * uAxis.X + minProjV * vAxis.X,
+                                              edgePt1.Y + maxProjU * uAxis.Y + minProjV * vAxis.Y);
+                    bestRect[2] = new Point2d(edgePt1.X + maxProjU * uAxis.X + maxProjV * vAxis.X,
+                                              edgePt1.Y + maxProjU * uAxis.Y + maxProjV * vAxis.Y);
+                    bestRect[3] = new Point2d(edgePt1.X + minProjU * uAxis.X + maxProjV * vAxis.X,
+                                              edgePt1.Y + minProjU * uAxis.Y + maxProjV * vAxis.Y);
                 }
             }
 
