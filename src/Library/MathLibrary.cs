@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Rhino.Geometry;
 
 namespace FentaRix.Library
@@ -309,7 +308,7 @@ namespace FentaRix.Library
             // 采样点数量（根据圈数自动估算；最低100）
             int n = samples > 0 ? samples : Math.Max(100, turns * 20);
 
-            var points = new System.Collections.Generic.List<Point3d>(n + 1);
+            var points = new List<Point3d>(n + 1);
 
             for (int i = 0; i <= n; i++)
             {
@@ -466,7 +465,7 @@ namespace FentaRix.Library
             result.FibonacciSequence = GenerateFibonacciSequence(firstTerm, secondTerm, terms);
             
             // 使用PolyCurve创建连续弧段
-            var golden_spiral = new PolyCurve();
+            var goldenSpiral = new PolyCurve();
             var allPoints = new List<Point3d>();
             
             // 当前角度位置
@@ -514,7 +513,7 @@ namespace FentaRix.Library
                     var arc = new Arc(startPoint, midPoint, endPoint);
                     
                     // 直接添加Arc（保持原始顺序）
-                    golden_spiral.Append(arc);
+                    goldenSpiral.Append(arc);
                     
                     // 记录起点（跳过终点避免重复）
                     allPoints.Add(startPoint);
@@ -540,7 +539,7 @@ namespace FentaRix.Library
                 allPoints.Add(finalPoint);
             }
             
-            result.SpiralCurve = golden_spiral;
+            result.SpiralCurve = goldenSpiral;
             result.SamplePoints = allPoints;
             result.Success = true;
             return result;
@@ -1066,7 +1065,7 @@ namespace FentaRix.Library
 
             // 每侧采样区间长度：从0到（首个渐近线 - 回避范围）
             double sideRange = firstAsymptote - avoidanceRange / omega;
-            double stepPerSide = sideRange / (double)samplesPerSide;
+            double stepPerSide = sideRange / samplesPerSide;
 
             for (int i = 0; i < cycles; i++)
             {
