@@ -739,7 +739,7 @@ namespace FentaRix.Library
 
         private static List<Point3d> BuildIcosahedronVertices()
         {
-            double phi = (1.0 + Math.Sqrt(5.0)) / 2.0;
+            double phi = MathLibrary.GoldenRatio;
             // 未归一化坐标
             var v = new List<Point3d>(12)
             {
@@ -1012,7 +1012,7 @@ namespace FentaRix.Library
         /// </summary>
         private static List<Point3d> GetIcosahedronVerticesNormalized()
         {
-            double phi = (1.0 + Math.Sqrt(5.0)) / 2.0;
+            double phi = MathLibrary.GoldenRatio;
             var verts = new List<Point3d>
             {
                 new Point3d(-1, phi, 0), new Point3d(1, phi, 0), new Point3d(-1, -phi, 0), new Point3d(1, -phi, 0),
@@ -1049,7 +1049,7 @@ namespace FentaRix.Library
 
         #endregion
 
-        #region S-XX 识别曲面 - 平面/单曲/双曲分类
+        #region 识别曲面 - 平面/单曲/双曲分类
 
         /// <summary>
         /// 曲面类型枚举
@@ -1365,7 +1365,7 @@ namespace FentaRix.Library
 
         #endregion
 
-        #region S-XX 曲面等分 - 按UV方向将曲面划分为子曲面
+        #region 曲面等分 - 按UV方向将曲面划分为子曲面
 
         /// <summary>
         /// 曲面等分结果
@@ -1512,7 +1512,7 @@ namespace FentaRix.Library
 
         #endregion
 
-        #region S-XX 曲面定义域重新界定 - 重映射曲面UV参数范围
+        #region 曲面定义域重新界定 - 重映射曲面UV参数范围
 
         /// <summary>
         /// 曲面定义域重新界定结果
@@ -1601,7 +1601,7 @@ namespace FentaRix.Library
 
         #endregion
 
-        #region S-XX 曲面/多面体炸开 - 按切线拆分曲面
+        #region 曲面/多面体炸开 - 按切线拆分曲面
 
         /// <summary>
         /// 曲面/多面体炸开结果
@@ -1643,17 +1643,17 @@ namespace FentaRix.Library
             try
             {
                 // Step 1: 复制Brep并翻转曲面法线
-                var breep = brep.DuplicateBrep();
-                breep.Faces.Flip(true);
+                var brepCopy = brep.DuplicateBrep();
+                brepCopy.Faces.Flip(true);
                 
-                int faceCount = breep.Faces.Count;
+                int faceCount = brepCopy.Faces.Count;
                 result.OriginalFaceCount = faceCount;
 
                 // Step 2: 构建切线面片组（并查集）
-                var tangentGroups = BuildTangentGroups(breep);
+                var tangentGroups = BuildTangentGroups(brepCopy);
 
                 // Step 3: 为每个组创建新的Brep
-                result.ExplodedBreps = MergeTangentGroups(breep, tangentGroups, tolerance);
+                result.ExplodedBreps = MergeTangentGroups(brepCopy, tangentGroups, tolerance);
                 result.ResultCount = result.ExplodedBreps.Count;
                 result.Success = true;
                 result.Message = $"Exploded into {result.ResultCount} surface(s) from {result.OriginalFaceCount} face(s)";
@@ -2312,7 +2312,7 @@ namespace FentaRix.Library
             {
                 // 方法1: 使用IsPlanar精确判断平面
                 if (surface.IsPlanar())
-                    return 0; // 平面
+                    return (int)SurfaceType.Planar;
 
                 // 方法2: 基于主曲率方向的曲率判断
                 var uDomain = surface.Domain(0);
@@ -2336,12 +2336,12 @@ namespace FentaRix.Library
                     bool r2IsFlat = r2 == 0 || r2 > threshold;
 
                     if (r1IsFlat && r2IsFlat)
-                        return 0; // 平面
+                        return (int)SurfaceType.Planar;
 
                     if (r1IsFlat || r2IsFlat)
-                        return 1; // 单曲
+                        return (int)SurfaceType.SingleCurved;
 
-                    return 2; // 双曲
+                    return (int)SurfaceType.DoubleCurved;
                 }
 
                 // 方法3: 使用法向量变化分析
@@ -2379,11 +2379,11 @@ namespace FentaRix.Library
 
                 double threshold = 30.0 * Math.PI / 180.0; // 30度阈值
 
-                return totalAngle < threshold ? 1 : 2; // 单曲或双曲
+                return totalAngle < threshold ? (int)SurfaceType.SingleCurved : (int)SurfaceType.DoubleCurved;
             }
             catch
             {
-                return 1; // 默认单曲
+                return (int)SurfaceType.SingleCurved; // 默认单曲
             }
         }
 
