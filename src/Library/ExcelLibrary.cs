@@ -21,7 +21,7 @@ namespace FentaRix.Library
     /// </summary>
     public static class ExcelLibrary
     {
-        #region 【声明3：辅助方法声明】
+        #region 辅助方法声明
         /// <summary>
         /// 解析单元格引用（格式转换：A1→列1行1）
         /// </summary>
@@ -178,7 +178,7 @@ namespace FentaRix.Library
         }
         #endregion
 
-        #region 【功能1：导出Excel】（GH0-1 导出Excel组件）
+        #region 导出Excel（GH0-1 导出Excel组件）
 
         /// <summary>
         /// 导出Excel（GH0-1 导出Excel：从startRow行、startCol列开始）
@@ -242,7 +242,7 @@ namespace FentaRix.Library
         }
         #endregion
 
-        #region 【功能2：读取Excel】（GH0-2 读取Excel组件）
+        #region 读取Excel（GH0-2 读取Excel组件）
 
         /// <summary>
         /// Excel读取结果（单表，含网格信息）
@@ -352,7 +352,7 @@ namespace FentaRix.Library
                     // 按网格顺序读取数据（每列一个分支）：A1→row0, B1→row1...
                     for (int col = startCol; col <= endCol; col++)
                     {
-                        GH_Path path_col = new GH_Path(col - startCol);
+                        GH_Path colPath = new GH_Path(col - startCol);
 
                         for (int row = startRow; row <= endRow; row++)
                         {
@@ -367,11 +367,11 @@ namespace FentaRix.Library
                             Point3d textPos = new Point3d(x, y, basePoint.Z);
                             
                             // 1. 构建数据树（每列一个分支，内含选定行数据）
-                            dataTree.Append(new GH_String(value), path_col);
+                            dataTree.Append(new GH_String(value), colPath);
                             // 2. 存储文本位置（点树，每个单元格的中心点）
-                            textPositions.Append(new GH_Point(textPos), path_col);
+                            textPositions.Append(new GH_Point(textPos), colPath);
                             // 3. 存储单元格文本（字符串树）
-                            cellTexts.Append(new GH_String(value), path_col);
+                            cellTexts.Append(new GH_String(value), colPath);
                         }
                     }
                 }
