@@ -15,7 +15,7 @@ namespace FentaRix.Library
     /// </summary>
     public static class ListLibrary
     {
-        #region 【功能1：对齐列表长度】（GH1-3 组件）
+        #region 对齐列表长度（GH1-3 组件）
 
         /// <summary>
         /// 对齐列表长度结果
@@ -123,7 +123,7 @@ namespace FentaRix.Library
         }
         #endregion
 
-        #region 【功能2：选择数据】（GH1-4 组件）
+        #region 选择数据（GH1-4 组件）
 
         /// <summary>
         /// 选择数据
@@ -203,12 +203,12 @@ namespace FentaRix.Library
                 return !double.IsNaN(numItem.Value) && !double.IsInfinity(numItem.Value);
             }
             // 整数类型判断
-            else if (item is GH_Integer intItem)
+            else if (item is GH_Integer)
             {
                 return true; // GH_Integer类型默认有效
             }
             // 布尔类型判断
-            else if (item is GH_Boolean boolItem)
+            else if (item is GH_Boolean)
             {
                 return true; // 布尔类型默认有效（无论true/false）
             }
@@ -256,7 +256,7 @@ namespace FentaRix.Library
         }
         #endregion
 
-        #region 【功能3：生成Null】（GH1-8 组件）
+        #region 生成Null（GH1-8 组件）
 
         /// <summary>
         /// 生成本原生的Null指
@@ -270,7 +270,7 @@ namespace FentaRix.Library
         }
         #endregion
 
-        #region 【功能4：列表快速浏览】（GH1-9 组件）
+        #region 列表快速浏览（GH1-9 组件）
 
         /// <summary>
         /// 列表快速浏览结果
@@ -351,7 +351,7 @@ namespace FentaRix.Library
         }
         #endregion
 
-        #region 【功能5：移除分支】（GH1-10 组件）
+        #region 移除分支（GH1-10 组件）
 
         /// <summary>
         /// 移除分支结果
@@ -420,7 +420,7 @@ namespace FentaRix.Library
         }
         #endregion
 
-        #region 【功能6：修剪列表两端】（GH1-11 组件）
+        #region 修剪列表两端（GH1-11 组件）
 
         /// <summary>
         /// 修剪列表两端结果
@@ -497,7 +497,7 @@ namespace FentaRix.Library
         }
         #endregion
 
-        #region 【功能7：修剪树枝两端】（GH1-12 组件）
+        #region 修剪树枝两端（GH1-12 组件）
 
         /// <summary>
         /// 修剪树枝两端结果
