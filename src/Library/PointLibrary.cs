@@ -407,24 +407,18 @@ namespace FentaRix.Library
             // 计算每个点的t参数（排序用）
             int n = points.Count;
             double[] tValues = new double[n];
-            Point3d[] pts = new Point3d[n];
 
             for (int i = 0; i < n; i++)
             {
                 Vector3d toPt = points[i] - centroid;
                 tValues[i] = toPt * principalDir;
-                pts[i] = points[i];
             }
 
             // 排序
             int[] sortedIndices = new int[n];
             for (int i = 0; i < n; i++) sortedIndices[i] = i;
 
-            Array.Sort(sortedIndices, (a, b) =>
-            {
-                int cmp = tValues[a].CompareTo(tValues[b]);
-                return cmp;
-            });
+            Array.Sort(sortedIndices, (a, b) => tValues[a].CompareTo(tValues[b]));
 
             // 计算参数范围
             double minT = tValues[sortedIndices[0]];
@@ -459,9 +453,9 @@ namespace FentaRix.Library
                     if (dt < windowRange)
                     {
                         double weight = 1.0 / (1.0 + dt);
-                        sumX += pts[idx].X * weight;
-                        sumY += pts[idx].Y * weight;
-                        sumZ += pts[idx].Z * weight;
+                        sumX += points[idx].X * weight;
+                        sumY += points[idx].Y * weight;
+                        sumZ += points[idx].Z * weight;
                         sumWeight += weight;
                         count++;
                     }
@@ -496,13 +490,11 @@ namespace FentaRix.Library
 
             int n = points.Count;
             double[] tValues = new double[n];
-            Point3d[] pts = new Point3d[n];
 
             for (int i = 0; i < n; i++)
             {
                 Vector3d toPt = points[i] - centroid;
                 tValues[i] = toPt * principalAxis;
-                pts[i] = points[i];
             }
 
             // 按t参数排序
@@ -528,9 +520,9 @@ namespace FentaRix.Library
                 for (int j = startIdx; j < endIdx; j++)
                 {
                     int idx = sortedIndices[j];
-                    sumX += pts[idx].X;
-                    sumY += pts[idx].Y;
-                    sumZ += pts[idx].Z;
+                    sumX += points[idx].X;
+                    sumY += points[idx].Y;
+                    sumZ += points[idx].Z;
                     cnt++;
                 }
 
@@ -666,7 +658,6 @@ namespace FentaRix.Library
                 return Vector3d.XAxis;
 
             int n = points.Count;
-            Point3d centroid = CalculateCentroid(points);
 
             // 使用第一个和最后一个点决定方向
             Vector3d dir = points[n - 1] - points[0];
