@@ -251,7 +251,7 @@ namespace FentaRix.Library
         {
             /// <summary>数据树（每列一个分支，路径：单列用{0}，多列用{0;0}起始）</summary>
             public GH_Structure<GH_String> Data { get; set; }
-            /// <summary>网格线（表格框线，供电可预览组件绘制）</summary>
+            /// <summary>网格线（表格框线，供预览组件绘制）</summary>
             public List<Line> GridLines { get; set; }
             /// <summary>单元格位置标记（点坐标树，每个单元格的中心点位置）</summary>
             public GH_Structure<GH_Point> TextPositions { get; set; }
