@@ -1974,7 +1974,7 @@ namespace FentaRix.Library
 
                 // Tessellate curve with a 10 degree angle tolerance
                 double minSegmentAngleRadians = 10.0 * (Math.PI / 180.0);
-                PolylineCurve polyCurve = curve.ToPolyline(minSegmentAngleRadians, tolerance, tolerance, double.MaxValue);
+                PolylineCurve polyCurve = curve.ToPolyline(tolerance, minSegmentAngleRadians, tolerance, double.MaxValue);
 
                 if (polyCurve != null && polyCurve.TryGetPolyline(out polyline))
                 {

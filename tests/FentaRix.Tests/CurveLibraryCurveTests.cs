@@ -200,6 +200,10 @@ namespace FentaRix.Tests
             Assert.All(polygon, p => Assert.Equal(3, p.DistanceTo(P(2, 3)), 9));
             for (int i = 0; i + 1 < polygon.Count; i++)
                 Assert.True(new Line(polygon[i], polygon[i + 1]).DistanceTo(P(2, 3), true) >= 3 - 0.01 - 1e-9);
+            // A wide circle whose chords turn little: the distance tolerance, not the angle, keeps them close.
+            var wide = CurveLibrary.ConvertCurveToPolyline(new ArcCurve(new Arc(Plane.WorldXY, 450, 2 * Math.PI)), 0.1);
+            for (int i = 0; i + 1 < wide.Count; i++)
+                Assert.True(new Line(wide[i], wide[i + 1]).DistanceTo(Point3d.Origin, true) >= 450 - 0.1 - 1e-9);
             var square = CurveLibrary.CalculateMinimumBoundingRectangle(circle, 0.01);
             var sides = Enumerable.Range(0, 4).Select(i => square[i].DistanceTo(square[i + 1])).ToList();
             Assert.All(sides, side => Assert.InRange(side, 6 - 0.03, 6 + 1e-9));

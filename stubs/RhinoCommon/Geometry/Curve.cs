@@ -436,7 +436,7 @@ namespace Rhino.Geometry
         /// of the curve, the tangent turns less than the angle tolerance and the chord is no longer than the
         /// maximum length, unless the chord is already shorter than the minimum length.
         /// </summary>
-        public PolylineCurve ToPolyline(double angleTolerance, double tolerance, double minimumLength, double maximumLength)
+        public PolylineCurve ToPolyline(double tolerance, double angleTolerance, double minimumLength, double maximumLength)
         {
             var t = SampleParameters();
             var points = new List<Point3d> { PointAt(t[0]) };
