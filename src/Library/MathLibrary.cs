@@ -1064,7 +1064,7 @@ namespace FentaRix.Library
             double firstAsymptote = period / 2.0;
 
             // 每侧采样区间长度：从0到（首个渐近线 - 回避范围）
-            double sideRange = firstAsymptote - avoidanceRange / omega;
+            double sideRange = firstAsymptote - avoidanceRange;
             double stepPerSide = sideRange / samplesPerSide;
 
             for (int i = 0; i < cycles; i++)
@@ -1088,7 +1088,7 @@ namespace FentaRix.Library
                 var rightPoints = new List<Point3d>();
                 for (int j = 0; j <= samplesPerSide; j++)
                 {
-                    double x = asymptote + avoidanceRange / omega + j * stepPerSide;
+                    double x = asymptote + avoidanceRange + j * stepPerSide;
                     double y = amplitude * Math.Tan(omega * x);
                     if (y > yMax) y = yMax;
                     else if (y < yMin) y = yMin;

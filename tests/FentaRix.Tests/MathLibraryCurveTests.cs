@@ -163,6 +163,9 @@ namespace FentaRix.Tests
             Assert.Equal(4, tangent.CurveSegments.Count);
             Assert.Equal(new[] { 1.0, 3.0 }, tangent.Asymptotes.Select(a => a.PointAtStart.X));
             Assert.Equal(44, tangent.SamplePoints.Count);
+            // Each branch keeps the avoidance range in x from the asymptote at x = 1.
+            Assert.Equal(0.8, tangent.SamplePoints[10].X, 9);
+            Assert.Equal(1.2, tangent.SamplePoints[11].X, 9);
             for (int i = 0; i < 4; i++)
                 Assert.True(Gap(tangent.CurveSegments[i], tangent.SamplePoints.Skip(11 * i).Take(11)) < 1e-9);
             Assert.All(tangent.SamplePoints, p => Assert.InRange(p.Y, -5, 5));
