@@ -474,7 +474,9 @@ namespace FentaRix.Library
 
             try
             {
-                // 缩小面以避免边缘拟合误差
+                // 复制输入面板以避免修改原始输入，再缩小面以避免边缘拟合误差
+                panelA = panelA.DuplicateBrep();
+                panelB = panelB.DuplicateBrep();
                 panelA.Faces.ShrinkFaces();
                 panelB.Faces.ShrinkFaces();
 

@@ -42,6 +42,12 @@ namespace FentaRix.Tests
             Assert.Equal(90, corner.MinorAngle, 6);
             Assert.Equal(90, corner.SupplementaryAngle, 6);
 
+            // A trimmed panel is measured on a copy: the caller's face keeps its domain.
+            var disc = Brep.CreatePlanarBreps(new ArcCurve(new Arc(new Plane(P(0.5, 0.5), Vector3d.ZAxis), 2, 2 * Math.PI)), 0.001)[0];
+            var domain = disc.Faces[0].Domain(0);
+            Assert.Equal(90, SurfaceLibrary.CalculatePanelAngle(disc, upright, 0.01).MinorAngle, 6);
+            Assert.Equal(domain, disc.Faces[0].Domain(0));
+
             var same = SurfaceLibrary.CalculatePanelAngle(Flat(1, 1), Flat(2, 1, 3), 0.01);
             Assert.True(same.IsParallelSameDirection);
             Assert.Equal(180, same.SupplementaryAngle);
