@@ -232,7 +232,7 @@ namespace FentaRix.Library
                     result.IndexGroups.Add(currentGroup);
                 }
 
-                result.DuplicateCount = n - result.UniqueBreps.Count;
+                result.DuplicateCount = result.IndexGroups.Sum(g => g.Count - 1);
                 result.Success = true;
 
                 if (result.DuplicateCount > 0)

@@ -30,6 +30,8 @@ namespace FentaRix.Tests
             Assert.Equal(1, result.DuplicateCount);
             Assert.Equal(2, result.UniqueBreps.Count);
             Assert.Equal(new[] { new[] { 0, 1 }, new[] { 2 } }, result.IndexGroups.Select(g => g.ToArray()));
+            // A missing item is skipped, not counted as a copy.
+            Assert.Equal(0, SurfaceLibrary.RemoveBrepDuplicates(new List<Brep> { sphere, null }, 0.001).DuplicateCount);
         }
 
         [Fact]
